@@ -2,7 +2,6 @@ using System.Numerics;
 using SolribexEngine;
 using SolribexEngine.Components;
 using SolribexEngine.Util;
-using Solribex.Presentation.View.SolribexEngine.Util;
 
 namespace Solribex.Presentation.View.Components.Avalonia.Maquina;
 

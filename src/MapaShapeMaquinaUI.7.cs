@@ -6,9 +6,6 @@ using Solribex.Maquina.Cadastro.DominioOperacao.Mensagens;
 using Solribex.Maquina.Cadastro.DominioOperacao.Mensagens.ApontamentosAlarmeResumido;
 using Solribex.Maquina.Cadastro.DominioOperacao.Mensagens.TelemetriasPontualResumida;
 using Solribex.Maquina.Mensagens.ModuloOperacao.ApontamentosAlarmeResumido.Dados;
-using Solribex.Presentation.View.Components.Avalonia.Extensions;
-using Solribex.Presentation.View.Components.Controls.Layer;
-using Solribex.Presentation.View.Components.Extensions;
 using Solribex.Presentation.View.Components.Maquina.MapaShape;
 using Solribex.Presentation.View.Components.Relatorio;
 

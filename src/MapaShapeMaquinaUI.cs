@@ -14,8 +14,6 @@ using Solribex.Maquina.Cadastro.DominioOperacao.Mensagens.TelemetriasIntermitent
 using Solribex.Maquina.Cadastro.DominioOperacao.Mensagens.TelemetriasIntermitenteResumida;
 using Solribex.Maquina.Cadastro.DominioOperacao.Mensagens.TelemetriasPontual;
 using Solribex.Maquina.Cadastro.DominioOperacao.Mensagens.TelemetriasPontualResumida;
-using Solribex.Presentation.View.Components.Avalonia.Mapas;
-using Solribex.Presentation.View.Components.Avalonia.Maquina.Mapa.Base.MapaShape;
 using Solribex.Presentation.View.Components.Maquina.MapaShape;
 
 using Avalonia;

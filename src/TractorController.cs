@@ -5,7 +5,6 @@ using System.Diagnostics;
 using System.Numerics;
 using SolribexEngine;
 using SolribexEngine.Components;
-using SolribexEngine.Scripting;
 using SolribexEngine.Util;
 
 namespace Solribex.Presentation.View.Components.Avalonia.Maquina

@@ -1,0 +1,1 @@
+// Placeholder Grid.fs: the stand-in renderer does not compile shaders.

@@ -1,0 +1,1 @@
+// Placeholder Grid.vs: the stand-in renderer does not compile shaders.

@@ -1,0 +1,1 @@
+// Placeholder Particle.fs: the stand-in renderer does not compile shaders.

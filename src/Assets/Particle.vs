@@ -1,0 +1,1 @@
+// Placeholder Particle.vs: the stand-in renderer does not compile shaders.

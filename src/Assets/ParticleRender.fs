@@ -1,0 +1,1 @@
+// Placeholder ParticleRender.fs: the stand-in renderer does not compile shaders.

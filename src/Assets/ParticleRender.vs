@@ -1,0 +1,1 @@
+// Placeholder ParticleRender.vs: the stand-in renderer does not compile shaders.
