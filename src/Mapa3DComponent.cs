@@ -35,6 +35,13 @@ public partial class Mapa3DComponent : SolribexEngine.Renderer.GPUAcceleratedCom
     {
         SolribexEngine.ResourceLoader.Init(typeof(Mapa3DComponent).Assembly);
 
+        // Registering an empty handler means Map3DInitialized is never null when OnInit raises it.
+        Map3DInitialized += (_, _) => { };
+    }
+
+    // Class handlers are registered once for the class, not once per control.
+    static Mapa3DComponent()
+    {
         SelectedVehicleProperty.Changed.AddClassHandler<Mapa3DComponent>((sender, e) => SelectedVehiclePropertyChanged(sender, e));
         PontoAProperty.Changed.AddClassHandler<Mapa3DComponent>((sender, e) => PontoAPropertyChanged(sender, e));
         PontoBProperty.Changed.AddClassHandler<Mapa3DComponent>((sender, e) => PontoBPropertyChanged(sender, e));
@@ -44,9 +51,6 @@ public partial class Mapa3DComponent : SolribexEngine.Renderer.GPUAcceleratedCom
         ColecaoDeInformacaoShapePoligonoMutableProperty.Changed.AddClassHandler<Mapa3DComponent>((sender, e) => ColecaoDeInformacaoShapePoligonoMutablePropertyChanged(sender, e));
         ColecaoDeColecaoTelemetriaContinuaResumidaProperty.Changed.AddClassHandler<Mapa3DComponent>((sender, e) => ColecaoDeColecaoTelemetriaContinuaResumidaPropertyChanged(sender, e));
         SecoesProperty.Changed.AddClassHandler<Mapa3DComponent>((sender, e) => SecoesPropertyChanged(sender, e));
-
-        // Registering an empty handler means Map3DInitialized is never null when OnInit raises it.
-        Map3DInitialized += (_, _) => { };
     }
 
     #endregion
@@ -406,6 +410,7 @@ public partial class Mapa3DComponent : SolribexEngine.Renderer.GPUAcceleratedCom
                 foreach (var item in itemsOldItems.Except(itemsNewItems))
                 {
                 }
+                RebuildPolygonsImutables();
                 break;
             case NotifyCollectionChangedAction.Replace:
                 break;
@@ -460,7 +465,7 @@ public partial class Mapa3DComponent : SolribexEngine.Renderer.GPUAcceleratedCom
         switch (e.PropertyName)
         {
             case nameof(obj.Visivel):
-                
+                RebuildPolygonsImutables();
                 break;
 
             case nameof(obj.Legenda):
@@ -589,15 +594,16 @@ public partial class Mapa3DComponent : SolribexEngine.Renderer.GPUAcceleratedCom
         switch (e.PropertyName)
         {
             case nameof(obj.Visivel):
-                
+                if (obj.Visivel) SetPolygon(obj, index);
+                else polygons[index] = new();
                 break;
 
             case nameof(obj.Legenda):
-                
+                SetPolygon(obj, index);
                 break;
 
             case nameof(obj.Coluna):
-                
+                SetPolygon(obj, index);
                 break;
         }
     }
@@ -662,15 +668,16 @@ public partial class Mapa3DComponent : SolribexEngine.Renderer.GPUAcceleratedCom
         switch (e.PropertyName)
         {
             case nameof(obj.Visivel):
-                
+                if (obj.Visivel) SetLine(obj, index);
+                else lines[index] = new();
                 break;
 
             case nameof(obj.Legenda):
-                
+                SetLine(obj, index);
                 break;
 
             case nameof(obj.Coluna):
-                
+                SetLine(obj, index);
                 break;
         }
     }
@@ -978,9 +985,9 @@ public partial class Mapa3DComponent : SolribexEngine.Renderer.GPUAcceleratedCom
     /// <param name="lineIdex">O índice da linha dentro da linha existente que será substituída.</param>
     public void ChangeLine(int index, GeoPolyLine2D polyline, int lineIdex)
     {
-        // Components here are passed in W, X, Y, Z order, unlike the X, Y, Z, W order in the
-        // overload above.
-        var paint = new Paint(lines[index][lineIdex].Thickness, new Color((int)(255.999 * lines[index][lineIdex].Color.W), (int)(255.999 * lines[index][lineIdex].Color.X), (int)(255.999 * lines[index][lineIdex].Color.Y), (int)(255.999 * lines[index][lineIdex].Color.Z)));
+        // Components are passed in X, Y, Z, W (red, green, blue, alpha) order, as in the overload
+        // above.
+        var paint = new Paint(lines[index][lineIdex].Thickness, new Color((int)(255.999 * lines[index][lineIdex].Color.X), (int)(255.999 * lines[index][lineIdex].Color.Y), (int)(255.999 * lines[index][lineIdex].Color.Z), (int)(255.999 * lines[index][lineIdex].Color.W)));
         // Converte GeoPolyLine2D para Polyline3D
         lines[index][lineIdex] = GeoPolyLineToPolyline3D(polyline, paint);
     }
@@ -1096,7 +1103,7 @@ public partial class Mapa3DComponent : SolribexEngine.Renderer.GPUAcceleratedCom
     {
         // Paint is rebuilt from the existing polygon at the same slot, so lines[index] and
         // polygons[index] must already hold lineIdex.
-        var paint = new Paint(0, new Color((int)(255.999 * polygons[index][lineIdex].Color.W), (int)(255.999 * polygons[index][lineIdex].Color.X), (int)(255.999 * polygons[index][lineIdex].Color.Y), (int)(255.999 * polygons[index][lineIdex].Color.Z)));
+        var paint = new Paint(0, new Color((int)(255.999 * polygons[index][lineIdex].Color.X), (int)(255.999 * polygons[index][lineIdex].Color.Y), (int)(255.999 * polygons[index][lineIdex].Color.Z), (int)(255.999 * polygons[index][lineIdex].Color.W)));
         // Converte GeoPolyLine2D para Polyline3D
         polygons[index][lineIdex] = GeoPolygonToPolygon3D(polygon, paint);
     }
@@ -1146,6 +1153,19 @@ public partial class Mapa3DComponent : SolribexEngine.Renderer.GPUAcceleratedCom
     }
 
     public void ClearPolygonsImutables() => polygonsImutables.Clear();
+
+    /// <summary>
+    /// Rebuilds the immutable polygons from the summarised continuous collections that remain and
+    /// are visible.
+    /// </summary>
+    void RebuildPolygonsImutables()
+    {
+        ClearPolygonsImutables();
+        foreach (var x in ColecaoDeColecaoTelemetriaContinuaResumida?.Where(c => c.Visivel) ?? [])
+        {
+            AddPolygonImutable(x);
+        }
+    }
 
     public void SetFlagVisible(bool visible)
     {

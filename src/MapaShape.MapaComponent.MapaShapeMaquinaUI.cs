@@ -196,7 +196,7 @@ namespace Solribex.Presentation.View.Components.Avalonia.Maquina
         /// </summary>
         private void TelemetriasPontoalRelatorio_CollectionChanged(object? sender, NotifyCollectionChangedEventArgs e)
         {
-            if (ColecaoDeColecaoTelemetriaPontual == null)
+            if (ColecaoDeColecaoTelemetriaPontualRelatorio == null)
             {
                 MapaComponentMaquina.ClearPontosPrimitives(true);
             }
@@ -238,7 +238,7 @@ namespace Solribex.Presentation.View.Components.Avalonia.Maquina
         /// </summary>
         private void TelemetriasIntermitenteRelatorio_CollectionChanged(object? sender, NotifyCollectionChangedEventArgs e)
         {
-            if (ColecaoDeColecaoTelemetriaIntermitente == null)
+            if (ColecaoDeColecaoTelemetriaIntermitenteRelatorio == null)
             {
                 MapaComponentMaquina.ClearPolyLinePrimitives(true);
             }
@@ -279,7 +279,7 @@ namespace Solribex.Presentation.View.Components.Avalonia.Maquina
         /// </summary>
         private void TelemetriasContinuasSecaoRelatorio_CollectionChanged(object? sender, NotifyCollectionChangedEventArgs e)
         {
-            if (ColecaoDeColecaoTelemetriaContinua == null)
+            if (ColecaoDeColecaoTelemetriaContinuaRelatorio == null)
             {
                 MapaComponentMaquina.ClearPolygonoPrimitives(true);
             }
@@ -321,7 +321,7 @@ namespace Solribex.Presentation.View.Components.Avalonia.Maquina
         /// </summary>
         private void TelemetriasContinuasRelatorio_CollectionChanged(object? sender, NotifyCollectionChangedEventArgs e)
         {
-            if (ColecaoDeColecaoTelemetriaContinua == null)
+            if (ColecaoDeColecaoTelemetriaContinuaRelatorio == null)
             {
                 MapaComponentMaquina.ClearPolygonoPrimitives(true);
             }

@@ -218,12 +218,11 @@ public partial class MapaShapeMaquinaUI : MapaShapeUI
                     mapaShapeMaquinaUi.ColecaoTelemetriaPontualRelatorio_PropertyChanged;
             }
 
-        // The redraw step reads ColecaoDeColecaoTelemetriaPontual, not the report property whose
-        // change triggered this handler. Points are rebuilt from the live pontual collection.
-        if (mapaShapeMaquinaUi.ColecaoDeColecaoTelemetriaPontual == null)
+        // The redraw step reads the report property whose change triggered this handler.
+        if (mapaShapeMaquinaUi.ColecaoDeColecaoTelemetriaPontualRelatorio == null)
             mapaShapeMaquinaUi.MapaComponentMaquina.ClearPontosPrimitives(true);
         else
-            foreach (var telemetriaPontualMaquina in mapaShapeMaquinaUi.ColecaoDeColecaoTelemetriaPontual)
+            foreach (var telemetriaPontualMaquina in mapaShapeMaquinaUi.ColecaoDeColecaoTelemetriaPontualRelatorio)
                 mapaShapeMaquinaUi.CriarTelemetriaPontoal(telemetriaPontualMaquina);
     }
 

@@ -56,14 +56,14 @@ public partial class MapaShapeMaquinaUI : MapaShapeUI
 
         // Only null clears the layer. An empty collection runs the loop zero times, which draws
         // nothing and removes nothing.
-        if (mapaShapeMaquinaUi.ColecaoDeColecaoTelemetriaIntermitente == null)
+        if (mapaShapeMaquinaUi.ColecaoDeColecaoTelemetriaIntermitenteRelatorio == null)
         {
             // The true argument is passed through unchanged to the component.
             mapaShapeMaquinaUi.MapaComponentMaquina.ClearPolyLinePrimitives(true);
         }
         else
         {
-            foreach (var telemetria in mapaShapeMaquinaUi.ColecaoDeColecaoTelemetriaIntermitente)
+            foreach (var telemetria in mapaShapeMaquinaUi.ColecaoDeColecaoTelemetriaIntermitenteRelatorio)
             {
                 mapaShapeMaquinaUi.CriarTelemetriaIntermitente(telemetria);
             }
@@ -113,13 +113,13 @@ public partial class MapaShapeMaquinaUI : MapaShapeUI
 
         // A null property clears the polygon layer. Any other value draws every group again
         // through CriarTelemetriaContinua.
-        if (mapaShapeMaquinaUi.ColecaoDeColecaoTelemetriaContinua == null)
+        if (mapaShapeMaquinaUi.ColecaoDeColecaoTelemetriaContinuaRelatorio == null)
         {
             mapaShapeMaquinaUi.MapaComponentMaquina.ClearPolygonoPrimitives(true);
         }
         else
         {
-            foreach (var telemetria in mapaShapeMaquinaUi.ColecaoDeColecaoTelemetriaContinua)
+            foreach (var telemetria in mapaShapeMaquinaUi.ColecaoDeColecaoTelemetriaContinuaRelatorio)
             {
                 mapaShapeMaquinaUi.CriarTelemetriaContinua(telemetria);
             }
@@ -192,16 +192,15 @@ public partial class MapaShapeMaquinaUI : MapaShapeUI
                 ((INotifyCollectionChanged)colecao.Alarmes).CollectionChanged += mapaShapeMaquinaUi.BandeirasAlarmes_CollectionChanged;
             }
 
-        // What gets drawn comes from ColecaoDeColecaoApontamentoAlarmeResumido, not from
-        // e.NewValue. The flags therefore follow that property's current contents.
-        if (mapaShapeMaquinaUi.ColecaoDeColecaoApontamentoAlarmeResumido == null)
+        // What gets drawn comes from Bandeiras, which holds the same value as e.NewValue.
+        if (mapaShapeMaquinaUi.Bandeiras == null)
         {
             // A null property removes every image, not just flags for one group.
             mapaShapeMaquinaUi.ClearAllImages();
         }
         else
         {
-            foreach (var colecao in mapaShapeMaquinaUi.ColecaoDeColecaoApontamentoAlarmeResumido)
+            foreach (var colecao in mapaShapeMaquinaUi.Bandeiras)
             {
                 // One flag is added per alarm, so a group with N alarms adds N images.
                 foreach (var secaoUi in colecao.Alarmes)
@@ -359,16 +358,15 @@ public partial class MapaShapeMaquinaUI : MapaShapeUI
                 colecao.PropertyChanged += mapaShapeMaquinaUi.TelemetriaPontualResumidaRelatorio_PropertyChanged;
             }
 
-        // The clear-or-draw choice reads ColecaoDeColecaoTelemetriaPontualResumida and draws into
-        // the same point-array layer as the non-report handler. Either property change redraws
-        // that layer.
-        if (mapaShapeMaquinaUi.ColecaoDeColecaoTelemetriaPontualResumida == null)
+        // The clear-or-draw choice reads the report property and draws into the same point-array
+        // layer as the non-report handler. Either property change redraws that layer.
+        if (mapaShapeMaquinaUi.ColecaoDeColecaoTelemetriaPontualResumidaRelatorio == null)
         {
             mapaShapeMaquinaUi.MapaComponentMaquina.ClearPontosArrayPrimitives(true);
         }
         else
         {
-            foreach (var colecao in mapaShapeMaquinaUi.ColecaoDeColecaoTelemetriaPontualResumida)
+            foreach (var colecao in mapaShapeMaquinaUi.ColecaoDeColecaoTelemetriaPontualResumidaRelatorio)
             {
                 mapaShapeMaquinaUi.CriarTelemetriaPontualResumida(colecao);
             }
@@ -407,15 +405,15 @@ public partial class MapaShapeMaquinaUI : MapaShapeUI
                 colecao.PropertyChanged += mapaShapeMaquinaUi.TelemetriaIntermitenteResumidaRelatorio_PropertyChanged;
             }
 
-        // The choice reads ColecaoDeColecaoTelemetriaIntermitenteResumida and draws into the
-        // polyline-array layer shared with the non-report handler.
-        if (mapaShapeMaquinaUi.ColecaoDeColecaoTelemetriaIntermitenteResumida == null)
+        // The choice reads the report property and draws into the polyline-array layer shared
+        // with the non-report handler.
+        if (mapaShapeMaquinaUi.ColecaoDeColecaoTelemetriaIntermitenteResumidaRelatorio == null)
         {
             mapaShapeMaquinaUi.MapaComponentMaquina.ClearPolylinesArrayPrimitives(true);
         }
         else
         {
-            foreach (var telemetria in mapaShapeMaquinaUi.ColecaoDeColecaoTelemetriaIntermitenteResumida)
+            foreach (var telemetria in mapaShapeMaquinaUi.ColecaoDeColecaoTelemetriaIntermitenteResumidaRelatorio)
             {
                 mapaShapeMaquinaUi.CriarTelemetriaIntermitenteResumida(telemetria);
             }

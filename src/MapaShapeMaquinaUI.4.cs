@@ -59,12 +59,12 @@ public partial class MapaShapeMaquinaUI : MapaShapeUI
 			}
 		}
 
-		// This reads the property rather than e.NewValue; both hold the same value once the change
-		// is raised. Tracks are created for each item with no clear first.
-		if (mapaShapeMaquinaUi.ColecaoDeColecaoTelemetriaContinuaResumida == null)
+		// This reads the report property rather than e.NewValue; both hold the same value once the
+		// change is raised. Tracks are created for each item with no clear first.
+		if (mapaShapeMaquinaUi.ColecaoDeColecaoTelemetriaContinuaResumidaRelatorio == null)
 			mapaShapeMaquinaUi.MapaComponentMaquina.ClearPolygonArrayPrimitives(true);
 		else
-			foreach (var telemetriaContinuaResumida in mapaShapeMaquinaUi.ColecaoDeColecaoTelemetriaContinuaResumida)
+			foreach (var telemetriaContinuaResumida in mapaShapeMaquinaUi.ColecaoDeColecaoTelemetriaContinuaResumidaRelatorio)
 				mapaShapeMaquinaUi.CriarTelemetriaContinuaResumida(telemetriaContinuaResumida);
 	}
 	/// <summary>

@@ -17,9 +17,9 @@ namespace Solribex.Presentation.View.Components.Avalonia.Maquina
     {
         #region InformacaoShapePonto/InformacaoShapeLinha
         /// <summary>
-        /// Keeps the polygon layers for point shapes in step with the collection. Each added item
-        /// gets its own handlers bound to the index where the item arrived. A removal or reset
-        /// clears only the layer at the index the event reports.
+        /// Keeps the point layers for point shapes in step with the collection. Each added item
+        /// gets its own handlers bound to the index where the item arrived. A removal clears only
+        /// the layer at the index the event reports; a reset, which reports none, clears them all.
         /// </summary>
         private void ColecaoInformacaoShapePonto_CollectionChanged(object? sender, NotifyCollectionChangedEventArgs e)
         {
@@ -51,11 +51,11 @@ namespace Solribex.Presentation.View.Components.Avalonia.Maquina
                     break;
 
                 case NotifyCollectionChangedAction.Remove:
-                    ClearSpecificLayerPolygon(e.NewStartingIndex);
+                    ClearSpecificLayerPontos(e.OldStartingIndex);
                     break;
 
                 case NotifyCollectionChangedAction.Reset:
-                    ClearSpecificLayerPolygon(e.NewStartingIndex);
+                    ClearPontosPrimitives(true);
                     break;
 
                 // A replace redraws into the existing slot at the event's starting index, not into
@@ -74,7 +74,7 @@ namespace Solribex.Presentation.View.Components.Avalonia.Maquina
 
         /// <summary>
         /// This mirrors the point-shape handler for line shapes. It draws and clears polyline
-        /// layers instead of polygon layers.
+        /// layers instead of point layers.
         /// </summary>
         private void ColecaoInformacaoShapeLinha_CollectionChanged(object? sender, NotifyCollectionChangedEventArgs e)
         {
@@ -98,11 +98,11 @@ namespace Solribex.Presentation.View.Components.Avalonia.Maquina
                     break;
 
                 case NotifyCollectionChangedAction.Remove:
-                    ClearSpecificLayerPolyline(e.NewStartingIndex);
+                    ClearSpecificLayerPolyline(e.OldStartingIndex);
                     break;
 
                 case NotifyCollectionChangedAction.Reset:
-                    ClearSpecificLayerPolyline(e.NewStartingIndex);
+                    ClearPolyLinePrimitives(true);
                     break;
 
                 // A replace redraws each new line shape at the event's starting index.

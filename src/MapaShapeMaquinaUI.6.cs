@@ -39,10 +39,10 @@ public partial class MapaShapeMaquinaUI : MapaShapeUI
                 }
                 break;
             case NotifyCollectionChangedAction.Remove:
-                ClearSpecificLayerPolygon(e.NewStartingIndex);
+                ClearSpecificLayerPolygon(e.OldStartingIndex);
                 break;
             case NotifyCollectionChangedAction.Reset:
-                ClearSpecificLayerPolygon(e.NewStartingIndex);
+                ClearPolygonoPrimitives(true);
                 break;
             // Replace builds the new items into the map but attaches no shape-list or property
             // handlers to them here. Edits made later to a replacing item are not followed by this
@@ -87,7 +87,7 @@ public partial class MapaShapeMaquinaUI : MapaShapeUI
                 }
                 break;
             case NotifyCollectionChangedAction.Remove:
-                ClearSpecificLayerPontosMutable(e.NewStartingIndex);
+                ClearSpecificLayerPontosMutable(e.OldStartingIndex);
                 break;
             case NotifyCollectionChangedAction.Reset:
 
@@ -137,7 +137,7 @@ public partial class MapaShapeMaquinaUI : MapaShapeUI
                 }
                 break;
             case NotifyCollectionChangedAction.Remove:
-                ClearSpecificLayerPolylineMutable(e.NewStartingIndex);
+                ClearSpecificLayerPolylineMutable(e.OldStartingIndex);
                 break;
             case NotifyCollectionChangedAction.Reset:
 
@@ -182,7 +182,7 @@ public partial class MapaShapeMaquinaUI : MapaShapeUI
                 }
                 break;
             case NotifyCollectionChangedAction.Remove:
-                ClearSpecificLayerPolygonMutable(e.NewStartingIndex);
+                ClearSpecificLayerPolygonMutable(e.OldStartingIndex);
                 break;
             case NotifyCollectionChangedAction.Reset:
 

@@ -28,7 +28,7 @@ namespace Solribex.Presentation.View.Components.Avalonia.Maquina
         /// </summary>
         private void TelemetriaPontualResumidaRelatorio_CollectionChanged(object? sender, NotifyCollectionChangedEventArgs e)
         {
-            if (ColecaoDeColecaoTelemetriaPontualResumida is null)
+            if (ColecaoDeColecaoTelemetriaPontualResumidaRelatorio is null)
             {
                 MapaComponentMaquina.ClearPontosArrayPrimitives(true);
                 return;
@@ -58,7 +58,7 @@ namespace Solribex.Presentation.View.Components.Avalonia.Maquina
         /// </summary>
         private void TelemetriaIntermitenteResumidaRelatorio_CollectionChanged(object? sender, NotifyCollectionChangedEventArgs e)
         {
-            if (ColecaoDeColecaoTelemetriaIntermitenteResumida is null)
+            if (ColecaoDeColecaoTelemetriaIntermitenteResumidaRelatorio is null)
             {
                 MapaComponentMaquina.ClearPolylinesArrayPrimitives(true);
                 return;
@@ -86,7 +86,7 @@ namespace Solribex.Presentation.View.Components.Avalonia.Maquina
         /// </summary>
         private void TelemetriaContinuaResumidaRelatorio_CollectionChanged(object? sender, NotifyCollectionChangedEventArgs e)
         {
-            if (ColecaoDeColecaoTelemetriaContinuaResumida is null)
+            if (ColecaoDeColecaoTelemetriaContinuaResumidaRelatorio is null)
             {
                 MapaComponentMaquina.ClearPolygonArrayPrimitives(true);
                 return;
@@ -308,8 +308,8 @@ namespace Solribex.Presentation.View.Components.Avalonia.Maquina
         }
 
         /// <summary>
-        /// Summarized alarm pointers share the summarized point-array dictionary and legend setter
-        /// with summarized point telemetry. A sensor change is not handled here.
+        /// Summarized alarm pointers are point layers registered in the point dictionary; their
+        /// legend goes through the summarized legend setter. A sensor change is not handled here.
         /// </summary>
         private void ApontamentoAlarmeResumido_PropertyChanged(object? sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
@@ -322,9 +322,9 @@ namespace Solribex.Presentation.View.Components.Avalonia.Maquina
             {
 
                 case nameof(ColecaoApontamentoAlarmeResumido.Visivel):
-                    if (MapaComponentMaquina.TelemetriaPontualResumidaLayerPontosArrayIndexDictionary.TryGetValue(colecao.Identidade, out var value))
+                    if (MapaComponentMaquina.TelemetriaPontualLayerPontosIndexDictionary.TryGetValue(colecao.Identidade, out var value))
                     {
-                        ShowHideSpecificLayerPontosArray(value, colecao.Visivel);
+                        ShowHideSpecificLayerPontos(value, colecao.Visivel);
                     }
                     break;
                 case nameof(ColecaoApontamentoAlarmeResumido.Legenda):

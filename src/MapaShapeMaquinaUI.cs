@@ -39,10 +39,14 @@ namespace Solribex.Presentation.View.Components.Avalonia.Maquina
             // Caching the typed reference once avoids repeating the cast in every change handler
             // and gives callers the full machine-specific component.
             this.MapaComponentMaquina = (MapaComponentMaquina)base.MapaComponent;
+        }
 
-            // Class handlers are registered from the instance constructor, so each new instance
-            // adds another copy of every handler to the static Changed observable. Each handler
-            // then runs once per constructed control for every property change on any instance.
+        /// <summary>
+        /// Class handlers are registered once, in the static constructor, so each handler runs once
+        /// per property change, for the control whose property changed.
+        /// </summary>
+        static MapaShapeMaquinaUI()
+        {
             SelectedVehicleProperty.Changed.AddClassHandler<MapaShapeMaquinaUI>((sender, e) => SelectedVehiclePropertyChanged(sender, e));
             ColecaoDeColecaoApontamentoAlarmeProperty.Changed.AddClassHandler<MapaShapeMaquinaUI>((sender, e) => ColecaoDeColecaoApontamentoAlarmePropertyChanged(sender, e));
             ColecaoDeColecaoTelemetriaPontualProperty.Changed.AddClassHandler<MapaShapeMaquinaUI>((sender, e) => ColecaoDeColecaoTelemetriaPontualPropertyChanged(sender, e));

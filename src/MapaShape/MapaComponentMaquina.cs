@@ -141,7 +141,12 @@ public class MapaComponentMaquina(ISinglePrecisionScreenFactory screenFactory, I
     public void SetNewLegendaTelemetriaPontualOrApontamentoAlarme(Guid identidade, LegendWithPaint legenda) => SetNewLegenda(Pontos, TelemetriaPontualLayerPontosIndexDictionary, identidade, legenda);
     public void SetNewLegendaTelemetriaIntermitente(Guid identidade, LegendWithPaint legenda) => SetNewLegenda(Polylines, TelemetriaIntermitenteLayerPolylineIndexDictionary, identidade, legenda);
     public void SetNewLegendaTelemetriaContinua(Guid identidade, LegendWithPaint legenda) => SetNewLegenda(Poligonos, TelemetriaContinuaLayerPolygonIndexDictionary, identidade, legenda);
-    public void SetNewLegendaTelemetriaPontualOrApontamentoAlarmeResumido(Guid identidade, LegendWithPaint legenda) => SetNewLegenda(PontosArray, TelemetriaPontualResumidaLayerPontosArrayIndexDictionary, identidade, legenda);
+    /// <summary>Summarised point telemetry is a point-array layer; summarised alarms are point layers.</summary>
+    public void SetNewLegendaTelemetriaPontualOrApontamentoAlarmeResumido(Guid identidade, LegendWithPaint legenda)
+    {
+        SetNewLegenda(PontosArray, TelemetriaPontualResumidaLayerPontosArrayIndexDictionary, identidade, legenda);
+        SetNewLegenda(Pontos, TelemetriaPontualLayerPontosIndexDictionary, identidade, legenda);
+    }
     public void SetNewLegendaTelemetriaIntermitenteResumida(Guid identidade, LegendWithPaint legenda) => SetNewLegenda(PolylinesArray, TelemetriaIntermitenteResumidaLayerPolylineArrayIndexDictionary, identidade, legenda);
     public void SetNewLegendaTelemetriaContinuaResumida(Guid identidade, LegendWithPaint legenda) => SetNewLegenda(PoligonosResumidos, TelemetriaContinuaResumidaLayerPolygonResumidoIndexDictionary, identidade, legenda);
 
