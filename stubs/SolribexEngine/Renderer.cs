@@ -49,9 +49,9 @@ public static class RendererCommand
 
     public static void ClearBuffers(byte r, byte g, byte b, byte a) => ClearColor = (r, g, b, a);
 
-    public static void DispatchTriangles(int count)
-    {
-    }
+    internal static int DispatchedTriangles { get; private set; }
+
+    public static void DispatchTriangles(int count) => DispatchedTriangles += count;
 }
 
 public static class GPUContext
