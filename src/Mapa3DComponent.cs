@@ -140,8 +140,8 @@ public partial class Mapa3DComponent : SolribexEngine.Renderer.GPUAcceleratedCom
 
     private static void SelectedVehiclePropertyChanged(Mapa3DComponent map3d, global::Avalonia.AvaloniaPropertyChangedEventArgs e)
     {
-        // Only the new vehicle is subscribed. Nothing here detaches the handler from a previously
-        // selected vehicle.
+        // The previously selected vehicle is detached, so only the new one moves the model.
+        if (e.OldValue is DispositivoTrabalhando oldVehicle) oldVehicle.PropertyChanged -= map3d.VeiculoSelecionadoPropertyChanged;
         if (map3d.SelectedVehicle == null) return;
 
         // Removing before adding keeps exactly one subscription when the same vehicle object is
@@ -232,8 +232,8 @@ public partial class Mapa3DComponent : SolribexEngine.Renderer.GPUAcceleratedCom
             for (int i = 0; i < oldItems.Count; i++)
             {
                 var x = oldItems[i];
-                ((INotifyCollectionChanged)x.Linhas).CollectionChanged -= map3D.InformacaoShapeLinhaMutable_CollectionChanged(i);
-                x.PropertyChanged -= map3D.InformacaoShapeLinhaMutable_PropertyChanged(i);
+                ((INotifyCollectionChanged)x.Linhas).CollectionChanged -= map3D.InformacaoShapeLinhaMutable_CollectionChanged;
+                x.PropertyChanged -= map3D.InformacaoShapeLinhaMutable_PropertyChanged;
             }
         }
 
@@ -242,8 +242,8 @@ public partial class Mapa3DComponent : SolribexEngine.Renderer.GPUAcceleratedCom
             for (int i = 0; i < newItems.Count; i++)
             {
                 var x = newItems[i];
-                ((INotifyCollectionChanged)x.Linhas).CollectionChanged += map3D.InformacaoShapeLinhaMutable_CollectionChanged(i);
-                x.PropertyChanged += map3D.InformacaoShapeLinhaMutable_PropertyChanged(i);
+                ((INotifyCollectionChanged)x.Linhas).CollectionChanged += map3D.InformacaoShapeLinhaMutable_CollectionChanged;
+                x.PropertyChanged += map3D.InformacaoShapeLinhaMutable_PropertyChanged;
             }
         }
 
@@ -282,8 +282,8 @@ public partial class Mapa3DComponent : SolribexEngine.Renderer.GPUAcceleratedCom
             for (int i = 0; i < oldItems.Count; i++)
             {
                 var x = oldItems[i];
-                ((INotifyCollectionChanged)x.Poligonos).CollectionChanged -= map3D.InformacaoShapePoligonoMutable_CollectionChanged(i);
-                x.PropertyChanged -= map3D.InformacaoShapePoligonoMutable_PropertyChanged(i);
+                ((INotifyCollectionChanged)x.Poligonos).CollectionChanged -= map3D.InformacaoShapePoligonoMutable_CollectionChanged;
+                x.PropertyChanged -= map3D.InformacaoShapePoligonoMutable_PropertyChanged;
             }
         }
 
@@ -292,8 +292,8 @@ public partial class Mapa3DComponent : SolribexEngine.Renderer.GPUAcceleratedCom
             for (int i = 0; i < newItems.Count; i++)
             {
                 var x = newItems[i];
-                ((INotifyCollectionChanged)x.Poligonos).CollectionChanged += map3D.InformacaoShapePoligonoMutable_CollectionChanged(i);
-                x.PropertyChanged += map3D.InformacaoShapePoligonoMutable_PropertyChanged(i);
+                ((INotifyCollectionChanged)x.Poligonos).CollectionChanged += map3D.InformacaoShapePoligonoMutable_CollectionChanged;
+                x.PropertyChanged += map3D.InformacaoShapePoligonoMutable_PropertyChanged;
             }
         }
 
@@ -344,12 +344,11 @@ public partial class Mapa3DComponent : SolribexEngine.Renderer.GPUAcceleratedCom
         }
 
 
-        // Immutable polygons are only cleared when the whole collection becomes null.
+        // The old collection's immutable polygons are cleared before the new ones are added.
         if (map3d.ColecaoDeColecaoTelemetriaContinuaResumida == null) map3d.ClearPolygonsImutables();
         else
         {
-            // Telemetry polygons are appended without clearing first, so existing immutable
-            // polygons stay on the map.
+            map3d.ClearPolygonsImutables();
             foreach (var x in map3d.ColecaoDeColecaoTelemetriaContinuaResumida)
             {
                 map3d.AddPolygonImutable(x);
@@ -361,6 +360,8 @@ public partial class Mapa3DComponent : SolribexEngine.Renderer.GPUAcceleratedCom
     {
         var newItems = map3d.Secoes;
 
+        // The previous vehicle's sections no longer switch the sprayer.
+        if (e.OldValue is INotifyCollectionChanged oldItems) oldItems.CollectionChanged -= map3d.OnSecoesCollectionChanged;
         if (newItems == null) return;
 
         ((INotifyCollectionChanged)newItems).CollectionChanged -= map3d.OnSecoesCollectionChanged;
@@ -485,31 +486,36 @@ public partial class Mapa3DComponent : SolribexEngine.Renderer.GPUAcceleratedCom
                 {
                     foreach (InformacaoShapePoligono x in e.NewItems)
                     {
-                        ((INotifyCollectionChanged)x.Poligonos).CollectionChanged -= InformacaoShapePoligonoMutable_CollectionChanged(e.NewStartingIndex);
-                        // Unsubscribing a freshly created lambda does not match any earlier
-                        // subscription, since each call to the factory returns a new delegate
-                        // instance.
-                        x.PropertyChanged -= InformacaoShapePoligonoMutable_PropertyChanged(e.NewStartingIndex);
-                        ((INotifyCollectionChanged)x.Poligonos).CollectionChanged += InformacaoShapePoligonoMutable_CollectionChanged(e.NewStartingIndex);
-                        // The handler is bound to NewStartingIndex when it is added. Later
-                        // removals before this item are not re-indexed in the captured value.
-                        x.PropertyChanged += InformacaoShapePoligonoMutable_PropertyChanged(e.NewStartingIndex);
+                        ((INotifyCollectionChanged)x.Poligonos).CollectionChanged -= InformacaoShapePoligonoMutable_CollectionChanged;
+                        x.PropertyChanged -= InformacaoShapePoligonoMutable_PropertyChanged;
+                        ((INotifyCollectionChanged)x.Poligonos).CollectionChanged += InformacaoShapePoligonoMutable_CollectionChanged;
+                        x.PropertyChanged += InformacaoShapePoligonoMutable_PropertyChanged;
                         AddPolygon(x);
                     }
                 }
                 break;
             case NotifyCollectionChangedAction.Remove:
+                foreach (InformacaoShapePoligono x in e.OldItems!)
+                {
+                    ((INotifyCollectionChanged)x.Poligonos).CollectionChanged -= InformacaoShapePoligonoMutable_CollectionChanged;
+                    x.PropertyChanged -= InformacaoShapePoligonoMutable_PropertyChanged;
+                }
                 RemovePolygon(e.OldStartingIndex);
                 break;
             case NotifyCollectionChangedAction.Replace:
+                foreach (InformacaoShapePoligono x in e.OldItems!)
+                {
+                    ((INotifyCollectionChanged)x.Poligonos).CollectionChanged -= InformacaoShapePoligonoMutable_CollectionChanged;
+                    x.PropertyChanged -= InformacaoShapePoligonoMutable_PropertyChanged;
+                }
                 if (e.NewItems != null)
                 {
                     foreach (InformacaoShapePoligono x in e.NewItems)
                     {
-                        ((INotifyCollectionChanged)x.Poligonos).CollectionChanged -= InformacaoShapePoligonoMutable_CollectionChanged(e.NewStartingIndex);
-                        x.PropertyChanged -= InformacaoShapePoligonoMutable_PropertyChanged(e.NewStartingIndex);
-                        ((INotifyCollectionChanged)x.Poligonos).CollectionChanged += InformacaoShapePoligonoMutable_CollectionChanged(e.NewStartingIndex);
-                        x.PropertyChanged += InformacaoShapePoligonoMutable_PropertyChanged(e.NewStartingIndex);
+                        ((INotifyCollectionChanged)x.Poligonos).CollectionChanged -= InformacaoShapePoligonoMutable_CollectionChanged;
+                        x.PropertyChanged -= InformacaoShapePoligonoMutable_PropertyChanged;
+                        ((INotifyCollectionChanged)x.Poligonos).CollectionChanged += InformacaoShapePoligonoMutable_CollectionChanged;
+                        x.PropertyChanged += InformacaoShapePoligonoMutable_PropertyChanged;
                         SetPolygon(x, e.NewStartingIndex);
                     }
                 }
@@ -525,13 +531,12 @@ public partial class Mapa3DComponent : SolribexEngine.Renderer.GPUAcceleratedCom
         }
     }
 
-    System.Collections.Specialized.NotifyCollectionChangedEventHandler InformacaoShapePoligonoMutable_CollectionChanged(int index)
+    // The shape's index is looked up when the event arrives, so it follows the removal of earlier
+    // shapes; a shape no longer in the collection is ignored.
+    void InformacaoShapePoligonoMutable_CollectionChanged(object? sender, NotifyCollectionChangedEventArgs args)
     {
-        System.Collections.Specialized.NotifyCollectionChangedEventHandler x = (sender, args) =>
-        {
-            if (sender != null) { InformacaoShapePoligonoMutableCollectionChanged(sender, args, index); }
-        };
-        return x;
+        int index = ColecaoDeInformacaoShapePoligonoMutable?.IndexesOf(x => ReferenceEquals(x.Poligonos, sender)).FirstOrDefault(-1) ?? -1;
+        if (sender != null && index >= 0) { InformacaoShapePoligonoMutableCollectionChanged(sender, args, index); }
     }
 
     void InformacaoShapePoligonoMutableCollectionChanged(object? sender, NotifyCollectionChangedEventArgs e, int index)
@@ -541,20 +546,13 @@ public partial class Mapa3DComponent : SolribexEngine.Renderer.GPUAcceleratedCom
         {
             switch (e.Action)
             {
+                // Adding or removing polygons rebuilds this shape's entry from its list, so the
+                // other polygons stay and the other shapes keep their indices.
                 case NotifyCollectionChangedAction.Add:
-                    Collection<GeoPolygon2D> geoPolygon2Ds = new();
-
-                    if (e.NewItems != null)
-                    {
-                        foreach (ShapePoligono x in e.NewItems)
-                        {
-                            geoPolygon2Ds.Add(x.Poligono);
-                        }
-                    }
-                    ChangePolygon(geoPolygon2Ds, index);
+                    SetPolygon(ColecaoDeInformacaoShapePoligonoMutable[index], index);
                     break;
                 case NotifyCollectionChangedAction.Remove:
-                    RemovePolygon(index);
+                    SetPolygon(ColecaoDeInformacaoShapePoligonoMutable[index], index);
                     break;
                 case NotifyCollectionChangedAction.Replace:
                     if (e.NewItems != null)
@@ -572,19 +570,16 @@ public partial class Mapa3DComponent : SolribexEngine.Renderer.GPUAcceleratedCom
                     break;
 
                 case NotifyCollectionChangedAction.Reset:
-                    RemovePolygon(index);
+                    SetPolygon(ColecaoDeInformacaoShapePoligonoMutable[index], index);
                     break;
             }
         }
     }
 
-    PropertyChangedEventHandler InformacaoShapePoligonoMutable_PropertyChanged(int index)
+    void InformacaoShapePoligonoMutable_PropertyChanged(object? sender, PropertyChangedEventArgs args)
     {
-        PropertyChangedEventHandler x = (sender, args) =>
-        {
-            if (sender != null) { InformacaoShapePoligonoMutable_PropertyChanged(sender, args, index); }
-        };
-        return x;
+        int index = ColecaoDeInformacaoShapePoligonoMutable?.IndexOf((InformacaoShapePoligono)sender!) ?? -1;
+        if (sender != null && index >= 0) { InformacaoShapePoligonoMutable_PropertyChanged(sender, args, index); }
     }
 
     void InformacaoShapePoligonoMutable_PropertyChanged(object? sender, PropertyChangedEventArgs e, int index)
@@ -617,26 +612,36 @@ public partial class Mapa3DComponent : SolribexEngine.Renderer.GPUAcceleratedCom
                 {
                     foreach (InformacaoShapeLinha x in e.NewItems)
                     {
-                        ((INotifyCollectionChanged)x.Linhas).CollectionChanged -= InformacaoShapeLinhaMutable_CollectionChanged(e.NewStartingIndex);
-                        x.PropertyChanged -= InformacaoShapeLinhaMutable_PropertyChanged(e.NewStartingIndex);
-                        ((INotifyCollectionChanged)x.Linhas).CollectionChanged += InformacaoShapeLinhaMutable_CollectionChanged(e.NewStartingIndex);
-                        x.PropertyChanged += InformacaoShapeLinhaMutable_PropertyChanged(e.NewStartingIndex);
+                        ((INotifyCollectionChanged)x.Linhas).CollectionChanged -= InformacaoShapeLinhaMutable_CollectionChanged;
+                        x.PropertyChanged -= InformacaoShapeLinhaMutable_PropertyChanged;
+                        ((INotifyCollectionChanged)x.Linhas).CollectionChanged += InformacaoShapeLinhaMutable_CollectionChanged;
+                        x.PropertyChanged += InformacaoShapeLinhaMutable_PropertyChanged;
                         AddLine(x);
                     }
                 }
                 break;
             case NotifyCollectionChangedAction.Remove:
+                foreach (InformacaoShapeLinha x in e.OldItems!)
+                {
+                    ((INotifyCollectionChanged)x.Linhas).CollectionChanged -= InformacaoShapeLinhaMutable_CollectionChanged;
+                    x.PropertyChanged -= InformacaoShapeLinhaMutable_PropertyChanged;
+                }
                 RemoveLine(e.OldStartingIndex);
                 break;
             case NotifyCollectionChangedAction.Replace:
+                foreach (InformacaoShapeLinha x in e.OldItems!)
+                {
+                    ((INotifyCollectionChanged)x.Linhas).CollectionChanged -= InformacaoShapeLinhaMutable_CollectionChanged;
+                    x.PropertyChanged -= InformacaoShapeLinhaMutable_PropertyChanged;
+                }
                 if (e.NewItems != null)
                 {
                     foreach (InformacaoShapeLinha x in e.NewItems)
                     {
-                        ((INotifyCollectionChanged)x.Linhas).CollectionChanged -= InformacaoShapeLinhaMutable_CollectionChanged(e.NewStartingIndex);
-                        x.PropertyChanged -= InformacaoShapeLinhaMutable_PropertyChanged(e.NewStartingIndex);
-                        ((INotifyCollectionChanged)x.Linhas).CollectionChanged += InformacaoShapeLinhaMutable_CollectionChanged(e.NewStartingIndex);
-                        x.PropertyChanged += InformacaoShapeLinhaMutable_PropertyChanged(e.NewStartingIndex);
+                        ((INotifyCollectionChanged)x.Linhas).CollectionChanged -= InformacaoShapeLinhaMutable_CollectionChanged;
+                        x.PropertyChanged -= InformacaoShapeLinhaMutable_PropertyChanged;
+                        ((INotifyCollectionChanged)x.Linhas).CollectionChanged += InformacaoShapeLinhaMutable_CollectionChanged;
+                        x.PropertyChanged += InformacaoShapeLinhaMutable_PropertyChanged;
                         SetLine(x, e.NewStartingIndex);
                     }
                 }
@@ -652,13 +657,11 @@ public partial class Mapa3DComponent : SolribexEngine.Renderer.GPUAcceleratedCom
         }
     }
 
-    PropertyChangedEventHandler InformacaoShapeLinhaMutable_PropertyChanged(int index)
+    // As for polygons, the shape's index is looked up when the event arrives.
+    void InformacaoShapeLinhaMutable_PropertyChanged(object? sender, PropertyChangedEventArgs args)
     {
-        PropertyChangedEventHandler x = (sender, args) =>
-        {
-            if (sender != null) { InformacaoShapeLinhaMutablePropertyChanged(sender, args, index); }
-        };
-        return x;
+        int index = ColecaoDeInformacaoShapeLinhaMutable?.IndexOf((InformacaoShapeLinha)sender!) ?? -1;
+        if (sender != null && index >= 0) { InformacaoShapeLinhaMutablePropertyChanged(sender, args, index); }
     }
 
     void InformacaoShapeLinhaMutablePropertyChanged(object? sender, PropertyChangedEventArgs e, int index)
@@ -682,13 +685,10 @@ public partial class Mapa3DComponent : SolribexEngine.Renderer.GPUAcceleratedCom
         }
     }
 
-    NotifyCollectionChangedEventHandler InformacaoShapeLinhaMutable_CollectionChanged(int index)
+    void InformacaoShapeLinhaMutable_CollectionChanged(object? sender, NotifyCollectionChangedEventArgs args)
     {
-        NotifyCollectionChangedEventHandler x = (sender, args) =>
-        {
-            if (sender != null) { InformacaoShapeLinhaMutableCollectionChanged(sender, args, index); }
-        };
-        return x;
+        int index = ColecaoDeInformacaoShapeLinhaMutable?.IndexesOf(x => ReferenceEquals(x.Linhas, sender)).FirstOrDefault(-1) ?? -1;
+        if (sender != null && index >= 0) { InformacaoShapeLinhaMutableCollectionChanged(sender, args, index); }
     }
     void InformacaoShapeLinhaMutableCollectionChanged(object? sender, NotifyCollectionChangedEventArgs e, int index)
     {
@@ -697,19 +697,12 @@ public partial class Mapa3DComponent : SolribexEngine.Renderer.GPUAcceleratedCom
         {
             switch (e.Action)
             {
+                // As for polygons, the shape's entry is rebuilt from its list.
                 case NotifyCollectionChangedAction.Add:
-                    Collection<GeoPolyLine2D> polylines = new();
-                    if (e.NewItems != null)
-                    {
-                        foreach (ShapeLinha x in e.NewItems)
-                        {
-                            polylines.Add(x.Linha);
-                        }
-                    }
-                    ChangeLine(polylines, index);
+                    SetLine(ColecaoDeInformacaoShapeLinhaMutable[index], index);
                     break;
                 case NotifyCollectionChangedAction.Remove:
-                    RemoveLine(index);
+                    SetLine(ColecaoDeInformacaoShapeLinhaMutable[index], index);
                     break;
                 case NotifyCollectionChangedAction.Replace:
                     if (e.NewItems != null)
@@ -727,7 +720,7 @@ public partial class Mapa3DComponent : SolribexEngine.Renderer.GPUAcceleratedCom
                     break;
 
                 case NotifyCollectionChangedAction.Reset:
-                    RemoveLine(index);
+                    SetLine(ColecaoDeInformacaoShapeLinhaMutable[index], index);
                     break;
             }
         }
@@ -1249,6 +1242,8 @@ public partial class Mapa3DComponent : SolribexEngine.Renderer.GPUAcceleratedCom
     /// </summary>
     public void ChangeCursor()
     {
+        if (!componentInitialized) return;
+
         // Each call advances the cursor through tractor, sprayer and arrow in turn. The branch is
         // picked by the value before the increment.
         if (currentCursor == 0)
@@ -1676,17 +1671,32 @@ public partial class Mapa3DComponent : SolribexEngine.Renderer.GPUAcceleratedCom
     /// <summary>
     /// Oculta a marca do ponto A.
     /// </summary>
-    public void ClearPointA() => scene.SetVisible(markA, false);
+    public void ClearPointA()
+    {
+        if (!componentInitialized) return;
+
+        scene.SetVisible(markA, false);
+    }
 
     /// <summary>
     /// Oculta a marca do ponto B.
     /// </summary>
-    public void ClearPointB() => scene.SetVisible(markB, false);
+    public void ClearPointB()
+    {
+        if (!componentInitialized) return;
+
+        scene.SetVisible(markB, false);
+    }
 
     /// <summary>
     /// Oculta a bandeira.
     /// </summary>
-    public void ClearFlag() => scene.SetVisible(flag, false);
+    public void ClearFlag()
+    {
+        if (!componentInitialized) return;
+
+        scene.SetVisible(flag, false);
+    }
 
     #region Math
 
@@ -1707,9 +1717,10 @@ public partial class Mapa3DComponent : SolribexEngine.Renderer.GPUAcceleratedCom
         // Calcula o ângulo entre os dois vetores usando a função inversa do cosseno (arccos)
         float angle = (float)Math.Acos(cosineAngle);
 
-        // Acos returns a value in 0..π only, so the sign of the turn is lost. If rounding pushes
-        // the cosine outside [-1, 1], the result is NaN.
-        return angle;
+        // Acos returns a value in 0..π only, so the sign of the turn is taken from the cross
+        // product: negative when vector2 turns clockwise from vector1. If rounding pushes the
+        // cosine outside [-1, 1], the result is NaN.
+        return vector1.X * vector2.Y - vector1.Y * vector2.X < 0 ? -angle : angle;
     }
     #endregion
 

@@ -67,6 +67,9 @@ public partial class MapaShapeMaquinaUI : MapaShapeUI
                 colecaoApontamentoAlarme.PropertyChanged += mapaShapeMaquinaUi.ApontamentoAlarme_PropertyChanged;
             }
 
+        // The old collection's layers are emptied before the new one is drawn.
+        mapaShapeMaquinaUi.ClearLayers(item, mapaShapeMaquinaUi.MapaComponentMaquina.TelemetriaPontualLayerPontosIndexDictionary, mapaShapeMaquinaUi.ClearSpecificLayerPontos);
+
         // This reads the property's current value rather than newItem, so the redraw reflects
         // whatever is set after the change. A null collection clears every point primitive, which
         // also covers pontual telemetry points that share the same point layer.
@@ -105,6 +108,9 @@ public partial class MapaShapeMaquinaUI : MapaShapeUI
                 colecaoTelemetriaPontualContinua.PropertyChanged +=
                     mapaShapeMaquinaUi.ColecaoTelemetriaPontual_PropertyChanged;
 
+        // The old collection's layers are emptied before the new one is drawn.
+        mapaShapeMaquinaUi.ClearLayers(item, mapaShapeMaquinaUi.MapaComponentMaquina.TelemetriaPontualLayerPontosIndexDictionary, mapaShapeMaquinaUi.ClearSpecificLayerPontos);
+
         // Null clears the shared point layer, so alarm marks drawn earlier are removed along with
         // the telemetry points.
         if (mapaShapeMaquinaUi.ColecaoDeColecaoTelemetriaPontual == null)
@@ -140,6 +146,9 @@ public partial class MapaShapeMaquinaUI : MapaShapeUI
                 colecaoTelemetriaIntermitenteContinua.PropertyChanged +=
                     mapaShapeMaquinaUi.TelemetriaIntermitente_PropertyChanged;
 
+        // The old collection's layers are emptied before the new one is drawn.
+        mapaShapeMaquinaUi.ClearLayers(item, mapaShapeMaquinaUi.MapaComponentMaquina.TelemetriaIntermitenteLayerPolylineIndexDictionary, mapaShapeMaquinaUi.ClearSpecificLayerPolyline);
+
         // When the collection is set, every existing item is drawn once right away. Later
         // additions arrive through the CollectionChanged handler attached above.
         if (mapaShapeMaquinaUi.ColecaoDeColecaoTelemetriaIntermitente == null)
@@ -172,6 +181,9 @@ public partial class MapaShapeMaquinaUI : MapaShapeUI
         if (newItem != null)
             foreach (var colecaoTelemetriaContinua in newItem)
                 colecaoTelemetriaContinua.PropertyChanged += mapaShapeMaquinaUi.TelemetriaContinua_PropertyChanged;
+
+        // The old collection's layers are emptied before the new one is drawn.
+        mapaShapeMaquinaUi.ClearLayers(item, mapaShapeMaquinaUi.MapaComponentMaquina.TelemetriaContinuaLayerPolygonIndexDictionary, mapaShapeMaquinaUi.ClearSpecificLayerPolygon);
 
         if (mapaShapeMaquinaUi.ColecaoDeColecaoTelemetriaContinua == null)
             mapaShapeMaquinaUi.MapaComponentMaquina.ClearPolygonoPrimitives(true);
@@ -217,6 +229,9 @@ public partial class MapaShapeMaquinaUI : MapaShapeUI
                 colecaoTelemetriaPontualContinua.PropertyChanged +=
                     mapaShapeMaquinaUi.ColecaoTelemetriaPontualRelatorio_PropertyChanged;
             }
+
+        // The old collection's layers are emptied before the new one is drawn.
+        mapaShapeMaquinaUi.ClearLayers(item, mapaShapeMaquinaUi.MapaComponentMaquina.TelemetriaPontualLayerPontosIndexDictionary, mapaShapeMaquinaUi.ClearSpecificLayerPontos);
 
         // The redraw step reads the report property whose change triggered this handler.
         if (mapaShapeMaquinaUi.ColecaoDeColecaoTelemetriaPontualRelatorio == null)

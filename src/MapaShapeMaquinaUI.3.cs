@@ -54,6 +54,9 @@ public partial class MapaShapeMaquinaUI : MapaShapeUI
                 colecao.PropertyChanged += mapaShapeMaquinaUi.TelemetriaIntermitenteRelatorio_PropertyChanged;
             }
 
+        // The old collection's layers are emptied before the new one is drawn.
+        mapaShapeMaquinaUi.ClearLayers(oldCollection, mapaShapeMaquinaUi.MapaComponentMaquina.TelemetriaIntermitenteLayerPolylineIndexDictionary, mapaShapeMaquinaUi.ClearSpecificLayerPolyline);
+
         // Only null clears the layer. An empty collection runs the loop zero times, which draws
         // nothing and removes nothing.
         if (mapaShapeMaquinaUi.ColecaoDeColecaoTelemetriaIntermitenteRelatorio == null)
@@ -111,6 +114,9 @@ public partial class MapaShapeMaquinaUI : MapaShapeUI
                 colecao.PropertyChanged += mapaShapeMaquinaUi.TelemetriaContinuaRelatorio_PropertyChanged;
             }
 
+        // The old collection's layers are emptied before the new one is drawn.
+        mapaShapeMaquinaUi.ClearLayers(oldCollection, mapaShapeMaquinaUi.MapaComponentMaquina.TelemetriaContinuaLayerPolygonIndexDictionary, mapaShapeMaquinaUi.ClearSpecificLayerPolygon);
+
         // A null property clears the polygon layer. Any other value draws every group again
         // through CriarTelemetriaContinua.
         if (mapaShapeMaquinaUi.ColecaoDeColecaoTelemetriaContinuaRelatorio == null)
@@ -151,6 +157,9 @@ public partial class MapaShapeMaquinaUI : MapaShapeUI
             {
                 ((INotifyCollectionChanged)colecao.Alarmes).CollectionChanged += mapaShapeMaquinaUi.ApontamentoAlarmeResumido_CollectionChanged;
             }
+
+        // The old collection's layers are emptied before the new one is drawn.
+        mapaShapeMaquinaUi.ClearLayers(oldCollection, mapaShapeMaquinaUi.MapaComponentMaquina.TelemetriaPontualLayerPontosIndexDictionary, mapaShapeMaquinaUi.ClearSpecificLayerPontos);
 
         // A null property clears the point layer. Otherwise each alarm group is drawn as points.
         if (mapaShapeMaquinaUi.ColecaoDeColecaoApontamentoAlarmeResumido == null)
@@ -200,6 +209,8 @@ public partial class MapaShapeMaquinaUI : MapaShapeUI
         }
         else
         {
+            // The old collection's flags are removed before the new ones are drawn.
+            mapaShapeMaquinaUi.ClearAllImages();
             foreach (var colecao in mapaShapeMaquinaUi.Bandeiras)
             {
                 // One flag is added per alarm, so a group with N alarms adds N images.
@@ -236,6 +247,9 @@ public partial class MapaShapeMaquinaUI : MapaShapeUI
             {
                 colecao.PropertyChanged += mapaShapeMaquinaUi.TelemetriaPontualResumida_PropertyChanged;
             }
+
+        // The old collection's layers are emptied before the new one is drawn.
+        mapaShapeMaquinaUi.ClearLayers(oldCollection, mapaShapeMaquinaUi.MapaComponentMaquina.TelemetriaPontualResumidaLayerPontosArrayIndexDictionary, mapaShapeMaquinaUi.ClearSpecificLayerPontosArray);
 
         // A null property clears the point-array layer. Otherwise each group is drawn through
         // CriarTelemetriaPontualResumida.
@@ -277,6 +291,9 @@ public partial class MapaShapeMaquinaUI : MapaShapeUI
                 colecao.PropertyChanged += mapaShapeMaquinaUi.TelemetriaIntermitenteResumida_PropertyChanged;
             }
 
+        // The old collection's layers are emptied before the new one is drawn.
+        mapaShapeMaquinaUi.ClearLayers(oldCollection, mapaShapeMaquinaUi.MapaComponentMaquina.TelemetriaIntermitenteResumidaLayerPolylineArrayIndexDictionary, mapaShapeMaquinaUi.ClearSpecificLayerPolylineArray);
+
         // A null property clears the polyline-array layer.
         if (mapaShapeMaquinaUi.ColecaoDeColecaoTelemetriaIntermitenteResumida == null)
         {
@@ -315,6 +332,9 @@ public partial class MapaShapeMaquinaUI : MapaShapeUI
             {
                 colecao.PropertyChanged += mapaShapeMaquinaUi.TelemetriaContinuaResumida_PropertyChanged;
             }
+
+        // The old collection's layers are emptied before the new one is drawn.
+        mapaShapeMaquinaUi.ClearLayers(oldCollection, mapaShapeMaquinaUi.MapaComponentMaquina.TelemetriaContinuaResumidaLayerPolygonResumidoIndexDictionary, mapaShapeMaquinaUi.ClearSpecificLayerPolygonResumido);
 
         // A null property clears the polygon-array layer.
         if (mapaShapeMaquinaUi.ColecaoDeColecaoTelemetriaContinuaResumida == null)
@@ -357,6 +377,9 @@ public partial class MapaShapeMaquinaUI : MapaShapeUI
                 ((INotifyCollectionChanged)colecao.Telemetrias).CollectionChanged += mapaShapeMaquinaUi.TelemetriaPontualResumidaRelatorio_CollectionChanged;
                 colecao.PropertyChanged += mapaShapeMaquinaUi.TelemetriaPontualResumidaRelatorio_PropertyChanged;
             }
+
+        // The old collection's layers are emptied before the new one is drawn.
+        mapaShapeMaquinaUi.ClearLayers(oldCollection, mapaShapeMaquinaUi.MapaComponentMaquina.TelemetriaPontualResumidaLayerPontosArrayIndexDictionary, mapaShapeMaquinaUi.ClearSpecificLayerPontosArray);
 
         // The clear-or-draw choice reads the report property and draws into the same point-array
         // layer as the non-report handler. Either property change redraws that layer.
@@ -404,6 +427,9 @@ public partial class MapaShapeMaquinaUI : MapaShapeUI
 
                 colecao.PropertyChanged += mapaShapeMaquinaUi.TelemetriaIntermitenteResumidaRelatorio_PropertyChanged;
             }
+
+        // The old collection's layers are emptied before the new one is drawn.
+        mapaShapeMaquinaUi.ClearLayers(oldCollection, mapaShapeMaquinaUi.MapaComponentMaquina.TelemetriaIntermitenteResumidaLayerPolylineArrayIndexDictionary, mapaShapeMaquinaUi.ClearSpecificLayerPolylineArray);
 
         // The choice reads the report property and draws into the polyline-array layer shared
         // with the non-report handler.

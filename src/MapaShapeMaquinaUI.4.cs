@@ -5,6 +5,7 @@ using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloBase.Dispositi
 using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloBase.Trabalhos.Dados;
 using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloVeiculo.Dados;
 using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloBase.Controladores;
+using Solribex.Maquina.Cadastro.DominioOperacao.Mensagens;
 using Solribex.Maquina.Cadastro.DominioOperacao.Mensagens.TelemetriasContinuaResumida;
 using Solribex.Presentation.View.Components.Avalonia;
 using Solribex.Presentation.View.Components.Maquina.MapaShape;
@@ -14,6 +15,15 @@ namespace Solribex.Presentation.View.Components.Avalonia.Maquina;
 
 public partial class MapaShapeMaquinaUI : MapaShapeUI
 {
+	/// <summary>
+	/// Empties the layer of each group of a replaced collection, found by the group's identity.
+	/// </summary>
+	private void ClearLayers(IEnumerable<Colecao>? colecoes, Dictionary<Guid, int> indexes, Action<int> clearSpecificLayer)
+	{
+		foreach (var colecao in colecoes ?? [])
+			if (indexes.TryGetValue(colecao.Identidade, out int index)) clearSpecificLayer(index);
+	}
+
 	/// <summary>
 	/// Runs when the whole telemetry collection is replaced. It moves the outer and per-item
 	/// subscriptions from the old value to the new one, then redraws from the current value.
@@ -59,8 +69,11 @@ public partial class MapaShapeMaquinaUI : MapaShapeUI
 			}
 		}
 
+		// The old collection's layers are emptied before the new one is drawn.
+		mapaShapeMaquinaUi.ClearLayers(oldTelemetriasContinua, mapaShapeMaquinaUi.MapaComponentMaquina.TelemetriaContinuaResumidaLayerPolygonResumidoIndexDictionary, mapaShapeMaquinaUi.ClearSpecificLayerPolygonResumido);
+
 		// This reads the report property rather than e.NewValue; both hold the same value once the
-		// change is raised. Tracks are created for each item with no clear first.
+		// change is raised. Tracks are created for each item.
 		if (mapaShapeMaquinaUi.ColecaoDeColecaoTelemetriaContinuaResumidaRelatorio == null)
 			mapaShapeMaquinaUi.MapaComponentMaquina.ClearPolygonArrayPrimitives(true);
 		else
@@ -86,22 +99,27 @@ public partial class MapaShapeMaquinaUI : MapaShapeUI
 			onotifyNew.CollectionChanged += mapaShapeMaquinaUi.Veiculos_CollectionChanged;
 		}
 
+		// The old collection's vehicles are cleared before the new ones are added.
+		mapaShapeMaquinaUi.ClearAllVehicles();
 		if (mapaShapeMaquinaUi.Veiculos == null)
 		{
-			mapaShapeMaquinaUi.ClearAllVehicles();
 			// With no vehicle collection the selection is dropped as well, so SelectedVehicle
 			// never outlives the vehicles shown.
 			mapaShapeMaquinaUi.SelectedVehicle = null;
 		}
 		else
 		{
+			// A selection that is not in the new collection is dropped.
+			if (mapaShapeMaquinaUi.SelectedVehicle != null && !mapaShapeMaquinaUi.Veiculos.Contains(mapaShapeMaquinaUi.SelectedVehicle))
+				mapaShapeMaquinaUi.SelectedVehicle = null;
 			foreach (var veiculo in mapaShapeMaquinaUi.Veiculos)
 			{
 				mapaShapeMaquinaUi.AddVehicle(veiculo);
 				// Only the first vehicle is selected, and only when nothing was selected before.
-				// An existing selection is kept even if that vehicle is not in the new collection.
 				mapaShapeMaquinaUi.SelectedVehicle = mapaShapeMaquinaUi.SelectedVehicle ?? veiculo;
 			}
+			// A kept selection is selected again on the rebuilt map.
+			mapaShapeMaquinaUi.SetSelectedVehicle();
 		}
 	}
 
@@ -117,6 +135,8 @@ public partial class MapaShapeMaquinaUI : MapaShapeUI
 		if (oldImplements is INotifyCollectionChanged onotifyOld)
 		{
 			onotifyOld.CollectionChanged -= mapaShapeMaquinaUi.Implements_CollectionChanged;
+			foreach (var implemento in oldImplements)
+				((INotifyCollectionChanged)implemento.Secoes).CollectionChanged -= mapaShapeMaquinaUi.OnSecoesControlador_CollectionChanged(implemento.Identidade);
 		}
 
 		if (newImplements is INotifyCollectionChanged onotifyNew)
@@ -136,10 +156,9 @@ public partial class MapaShapeMaquinaUI : MapaShapeUI
 		{
 			foreach (var implemento in mapaShapeMaquinaUi.Implements)
 			{
-				// Each implement's Secoes handler comes from a factory keyed by Identidade. The
-				// "-=" before "+=" removes only a delegate equal to the one added, so it prevents
-				// a double subscription only if the factory returns an equal delegate for the same
-				// Identidade.
+				// Each implement's Secoes handler comes from a factory keyed by Identidade, which
+				// returns the same delegate for the same Identidade, so "-=" before "+=" prevents a
+				// double subscription.
 				mapaShapeMaquinaUi.AddImplement(implemento);
 				((INotifyCollectionChanged)implemento.Secoes).CollectionChanged -= mapaShapeMaquinaUi.OnSecoesControlador_CollectionChanged(implemento.Identidade);
 				((INotifyCollectionChanged)implemento.Secoes).CollectionChanged += mapaShapeMaquinaUi.OnSecoesControlador_CollectionChanged(implemento.Identidade);

@@ -51,6 +51,13 @@ namespace Solribex.Presentation.View.Components.Avalonia.Maquina
                     break;
 
                 case NotifyCollectionChangedAction.Remove:
+                    // The removed item's handlers are detached, so its later edits no longer reach
+                    // the map.
+                    foreach (InformacaoShapePonto informacaoShapePonto in e.OldItems!)
+                    {
+                        informacaoShapePonto.Pontos.CollectionChanged -= InformacaoShapePonto_CollectionChanged(e.OldStartingIndex);
+                        informacaoShapePonto.PropertyChanged -= InformacaoShapePonto_PropertyChanged(e.OldStartingIndex);
+                    }
                     ClearSpecificLayerPontos(e.OldStartingIndex);
                     break;
 
@@ -59,12 +66,20 @@ namespace Solribex.Presentation.View.Components.Avalonia.Maquina
                     break;
 
                 // A replace redraws into the existing slot at the event's starting index, not into
-                // a new layer.
+                // a new layer, and moves the handlers from the old item to the new one.
                 case NotifyCollectionChangedAction.Replace:
+                    foreach (InformacaoShapePonto informacaoShapePonto in e.OldItems!)
+                    {
+                        informacaoShapePonto.Pontos.CollectionChanged -= InformacaoShapePonto_CollectionChanged(e.OldStartingIndex);
+                        informacaoShapePonto.PropertyChanged -= InformacaoShapePonto_PropertyChanged(e.OldStartingIndex);
+                    }
                     if (e.NewItems != null)
                     {
                         foreach (InformacaoShapePonto informacaoShapePonto in e.NewItems)
                         {
+                            // The replacing item is followed like an added one.
+                            informacaoShapePonto.Pontos.CollectionChanged += InformacaoShapePonto_CollectionChanged(e.NewStartingIndex);
+                            informacaoShapePonto.PropertyChanged += InformacaoShapePonto_PropertyChanged(e.NewStartingIndex);
                             CriarInformacaoShapePonto(informacaoShapePonto, e.NewStartingIndex);
                         }
                     }
@@ -98,6 +113,13 @@ namespace Solribex.Presentation.View.Components.Avalonia.Maquina
                     break;
 
                 case NotifyCollectionChangedAction.Remove:
+                    // The removed item's handlers are detached, so its later edits no longer reach
+                    // the map.
+                    foreach (InformacaoShapeLinha informacaoShapeLinha in e.OldItems!)
+                    {
+                        informacaoShapeLinha.Linhas.CollectionChanged -= InformacaoShapeLinha_CollectionChanged(e.OldStartingIndex);
+                        informacaoShapeLinha.PropertyChanged -= InformacaoShapeLinha_PropertyChanged(e.OldStartingIndex);
+                    }
                     ClearSpecificLayerPolyline(e.OldStartingIndex);
                     break;
 
@@ -107,10 +129,18 @@ namespace Solribex.Presentation.View.Components.Avalonia.Maquina
 
                 // A replace redraws each new line shape at the event's starting index.
                 case NotifyCollectionChangedAction.Replace:
+                    foreach (InformacaoShapeLinha informacaoShapeLinha in e.OldItems!)
+                    {
+                        informacaoShapeLinha.Linhas.CollectionChanged -= InformacaoShapeLinha_CollectionChanged(e.OldStartingIndex);
+                        informacaoShapeLinha.PropertyChanged -= InformacaoShapeLinha_PropertyChanged(e.OldStartingIndex);
+                    }
                     if (e.NewItems != null)
                     {
                         foreach (InformacaoShapeLinha informacaoShapeLinha in e.NewItems)
                         {
+                            // The replacing item is followed like an added one.
+                            informacaoShapeLinha.Linhas.CollectionChanged += InformacaoShapeLinha_CollectionChanged(e.NewStartingIndex);
+                            informacaoShapeLinha.PropertyChanged += InformacaoShapeLinha_PropertyChanged(e.NewStartingIndex);
                             CriarInformacaoShapeLinha(informacaoShapeLinha, e.NewStartingIndex);
                         }
                     }
@@ -555,7 +585,10 @@ namespace Solribex.Presentation.View.Components.Avalonia.Maquina
 
                             colecaoTelemetriaContinua.PropertyChanged += TelemetriaContinuaRelatorio_PropertyChanged;
                             // LegendaSecao is read once, at add time. If it changes later, the
-                            // list stays with the handler chosen here.
+                            // list stays with the handler chosen here. Both are detached first, so
+                            // a group added again keeps one.
+                            colecaoTelemetriaContinua.Telemetrias.CollectionChanged -= TelemetriasContinuasSecaoRelatorio_CollectionChanged;
+                            colecaoTelemetriaContinua.Telemetrias.CollectionChanged -= TelemetriasContinuasRelatorio_CollectionChanged;
                             if (colecaoTelemetriaContinua.LegendaSecao)
                             {
                                 colecaoTelemetriaContinua.Telemetrias.CollectionChanged += TelemetriasContinuasSecaoRelatorio_CollectionChanged;

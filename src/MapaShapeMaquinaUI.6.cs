@@ -39,19 +39,30 @@ public partial class MapaShapeMaquinaUI : MapaShapeUI
                 }
                 break;
             case NotifyCollectionChangedAction.Remove:
+                foreach (InformacaoShapePoligono informacaoShapePoligono in e.OldItems!)
+                {
+                    informacaoShapePoligono.Poligonos.CollectionChanged -= InformacaoShapePoligono_CollectionChanged(e.OldStartingIndex);
+                    informacaoShapePoligono.PropertyChanged -= InformacaoShapePoligono_PropertyChanged(e.OldStartingIndex);
+                }
                 ClearSpecificLayerPolygon(e.OldStartingIndex);
                 break;
             case NotifyCollectionChangedAction.Reset:
                 ClearPolygonoPrimitives(true);
                 break;
-            // Replace builds the new items into the map but attaches no shape-list or property
-            // handlers to them here. Edits made later to a replacing item are not followed by this
-            // branch.
+            // Replace moves the shape-list and property handlers from the old item to the new one
+            // and builds the new item into the map.
             case NotifyCollectionChangedAction.Replace:
+                foreach (InformacaoShapePoligono informacaoShapePoligono in e.OldItems!)
+                {
+                    informacaoShapePoligono.Poligonos.CollectionChanged -= InformacaoShapePoligono_CollectionChanged(e.OldStartingIndex);
+                    informacaoShapePoligono.PropertyChanged -= InformacaoShapePoligono_PropertyChanged(e.OldStartingIndex);
+                }
                 if (e.NewItems != null)
                 {
                     foreach (InformacaoShapePoligono informacaoShapePoligono in e.NewItems)
                     {
+                        informacaoShapePoligono.Poligonos.CollectionChanged += InformacaoShapePoligono_CollectionChanged(e.NewStartingIndex);
+                        informacaoShapePoligono.PropertyChanged += InformacaoShapePoligono_PropertyChanged(e.NewStartingIndex);
                         CriarInformacaoShapePoligono(informacaoShapePoligono, e.NewStartingIndex);
                     }
                 }
@@ -87,6 +98,11 @@ public partial class MapaShapeMaquinaUI : MapaShapeUI
                 }
                 break;
             case NotifyCollectionChangedAction.Remove:
+                foreach (InformacaoShapePonto informacaoShapePonto in e.OldItems!)
+                {
+                    informacaoShapePonto.Pontos.CollectionChanged -= InformacaoShapePontoMutable_CollectionChanged(e.OldStartingIndex);
+                    informacaoShapePonto.PropertyChanged -= InformacaoShapePontoMutable_PropertyChanged(e.OldStartingIndex);
+                }
                 ClearSpecificLayerPontosMutable(e.OldStartingIndex);
                 break;
             case NotifyCollectionChangedAction.Reset:
@@ -99,6 +115,11 @@ public partial class MapaShapeMaquinaUI : MapaShapeUI
 
                 // A Replace event can carry several new items. They all share the one start index,
                 // so each handler pair and create call gets that same index.
+                foreach (InformacaoShapePonto informacaoShapePonto in e.OldItems!)
+                {
+                    informacaoShapePonto.Pontos.CollectionChanged -= InformacaoShapePontoMutable_CollectionChanged(e.OldStartingIndex);
+                    informacaoShapePonto.PropertyChanged -= InformacaoShapePontoMutable_PropertyChanged(e.OldStartingIndex);
+                }
                 if (e.NewItems != null)
                     foreach (InformacaoShapePonto informacaoShapePonto in e.NewItems)
                     {
@@ -137,6 +158,11 @@ public partial class MapaShapeMaquinaUI : MapaShapeUI
                 }
                 break;
             case NotifyCollectionChangedAction.Remove:
+                foreach (InformacaoShapeLinha informacaoShapeLinha in e.OldItems!)
+                {
+                    informacaoShapeLinha.Linhas.CollectionChanged -= InformacaoShapeLinhaMutable_CollectionChanged(e.OldStartingIndex);
+                    informacaoShapeLinha.PropertyChanged -= InformacaoShapeLinhaMutable_PropertyChanged(e.OldStartingIndex);
+                }
                 ClearSpecificLayerPolylineMutable(e.OldStartingIndex);
                 break;
             case NotifyCollectionChangedAction.Reset:
@@ -144,6 +170,11 @@ public partial class MapaShapeMaquinaUI : MapaShapeUI
                 ClearPolyLinePrimitivesMutable(true);
                 break;
             case NotifyCollectionChangedAction.Replace:
+                foreach (InformacaoShapeLinha informacaoShapeLinha in e.OldItems!)
+                {
+                    informacaoShapeLinha.Linhas.CollectionChanged -= InformacaoShapeLinhaMutable_CollectionChanged(e.OldStartingIndex);
+                    informacaoShapeLinha.PropertyChanged -= InformacaoShapeLinhaMutable_PropertyChanged(e.OldStartingIndex);
+                }
                 if (e.NewItems != null)
                     foreach (InformacaoShapeLinha informacaoShapeLinha in e.NewItems)
                     {
@@ -182,6 +213,11 @@ public partial class MapaShapeMaquinaUI : MapaShapeUI
                 }
                 break;
             case NotifyCollectionChangedAction.Remove:
+                foreach (InformacaoShapePoligono informacaoShapePoligono in e.OldItems!)
+                {
+                    informacaoShapePoligono.Poligonos.CollectionChanged -= InformacaoShapePoligonoMutable_CollectionChanged(e.OldStartingIndex);
+                    informacaoShapePoligono.PropertyChanged -= InformacaoShapePoligonoMutable_PropertyChanged(e.OldStartingIndex);
+                }
                 ClearSpecificLayerPolygonMutable(e.OldStartingIndex);
                 break;
             case NotifyCollectionChangedAction.Reset:
@@ -189,6 +225,11 @@ public partial class MapaShapeMaquinaUI : MapaShapeUI
                 ClearPolygonoPrimitivesMutable(true);
                 break;
             case NotifyCollectionChangedAction.Replace:
+                foreach (InformacaoShapePoligono informacaoShapePoligono in e.OldItems!)
+                {
+                    informacaoShapePoligono.Poligonos.CollectionChanged -= InformacaoShapePoligonoMutable_CollectionChanged(e.OldStartingIndex);
+                    informacaoShapePoligono.PropertyChanged -= InformacaoShapePoligonoMutable_PropertyChanged(e.OldStartingIndex);
+                }
                 if (e.NewItems != null)
                     foreach (InformacaoShapePoligono informacaoShapePoligono in e.NewItems)
                     {
@@ -206,19 +247,31 @@ public partial class MapaShapeMaquinaUI : MapaShapeUI
     #endregion InformacaoShapeMutable
 
     #region InformacaoShapeCollectionChanged
+    private readonly Dictionary<(string, object), Delegate> handlers = [];
+
+    /// <summary>
+    /// A handler factory called again with the same key returns the handler it made before, so a
+    /// "-=" removes the handler that the matching "+=" added.
+    /// </summary>
+    private T Handler<T>(string factory, object key, Func<T> create) where T : Delegate
+    {
+        if (!handlers.TryGetValue((factory, key), out var handler)) handlers[(factory, key)] = handler = create();
+        return (T)handler;
+    }
+
     /// <summary>
     /// Returns a handler that remembers the layer index, because the shape list's own event does
     /// not say which layer it belongs to. The handler drops events with a null sender.
     /// </summary>
     private NotifyCollectionChangedEventHandler InformacaoShapePonto_CollectionChanged(int index)
     {
-        return (sender, args) =>
+        return Handler<NotifyCollectionChangedEventHandler>(nameof(InformacaoShapePonto_CollectionChanged), index, () => (sender, args) =>
         {
             if (sender != null)
             {
                 InformacaoShapePontoCollectionChanged(sender, args, index);
             }
-        };
+        });
     }
     /// <summary>
     /// The fixed point layers only ever grow from here. Removals, resets and replacements in the
@@ -256,13 +309,13 @@ public partial class MapaShapeMaquinaUI : MapaShapeUI
     }
     private NotifyCollectionChangedEventHandler InformacaoShapeLinha_CollectionChanged(int index)
     {
-        return (sender, args) =>
+        return Handler<NotifyCollectionChangedEventHandler>(nameof(InformacaoShapeLinha_CollectionChanged), index, () => (sender, args) =>
         {
             if (sender != null)
             {
                 InformacaoShapeLinhaCollectionChanged(sender, args, index);
             }
-        };
+        });
     }
     /// <summary>
     /// Polyline counterpart of the fixed point handler. Only Add is acted on, and the shapes go to
@@ -293,13 +346,13 @@ public partial class MapaShapeMaquinaUI : MapaShapeUI
     }
     private NotifyCollectionChangedEventHandler InformacaoShapePoligono_CollectionChanged(int index)
     {
-        return (sender, args) =>
+        return Handler<NotifyCollectionChangedEventHandler>(nameof(InformacaoShapePoligono_CollectionChanged), index, () => (sender, args) =>
         {
             if (sender != null)
             {
                 InformacaoShapePoligonoCollectionChanged(sender, args, index);
             }
-        };
+        });
     }
     /// <summary>
     /// Polygon counterpart of the fixed point handler. Only Add is acted on, and the shapes go to
@@ -333,13 +386,13 @@ public partial class MapaShapeMaquinaUI : MapaShapeUI
     #region InformacaoShapeMutableCollectionChanged
     private NotifyCollectionChangedEventHandler InformacaoShapePontoMutable_CollectionChanged(int index)
     {
-        return (sender, args) =>
+        return Handler<NotifyCollectionChangedEventHandler>(nameof(InformacaoShapePontoMutable_CollectionChanged), index, () => (sender, args) =>
         {
             if (sender != null)
             {
                 InformacaoShapePontoMutableCollectionChanged(sender, args, index);
             }
-        };
+        });
     }
     /// <summary>
     /// The editable point layers follow all four list actions, unlike the fixed ones, which only
@@ -369,9 +422,9 @@ public partial class MapaShapeMaquinaUI : MapaShapeUI
                 MapaComponent.AddToLayerPontosMutable(index, pontos);
                 break;
             case NotifyCollectionChangedAction.Remove:
-                // Remove and Reset both clear every point of this one layer. The points that are
-                // left over after a Remove are not put back here.
-                ClearSpecificLayerPontosMutablePontos(index);
+                // A Remove rebuilds this one layer from the points left in the list; a Reset
+                // clears every point of it.
+                CriarInformacaoPontoMutable(ColecaoDeInformacaoShapePontoMutable.First(x => x.Pontos == sender), index);
                 break;
             case NotifyCollectionChangedAction.Reset:
                 ClearSpecificLayerPontosMutablePontos(index);
@@ -394,13 +447,13 @@ public partial class MapaShapeMaquinaUI : MapaShapeUI
     }
     private NotifyCollectionChangedEventHandler InformacaoShapeLinhaMutable_CollectionChanged(int index)
     {
-        return (sender, args) =>
+        return Handler<NotifyCollectionChangedEventHandler>(nameof(InformacaoShapeLinhaMutable_CollectionChanged), index, () => (sender, args) =>
         {
             if (sender != null)
             {
                 InformacaoShapeLinhaMutableCollectionChanged(sender, args, index);
             }
-        };
+        });
     }
     /// <summary>
     /// Editable polyline counterpart of the editable point handler. It follows the same rules for
@@ -428,7 +481,7 @@ public partial class MapaShapeMaquinaUI : MapaShapeUI
                 MapaComponent.AddToLayerPolylineMutable(index, linhas);
                 break;
             case NotifyCollectionChangedAction.Remove:
-                ClearSpecificLayerPolylineMutablePolyline(index);
+                CriarInformacaoLinhaMutable(ColecaoDeInformacaoShapeLinhaMutable.First(x => x.Linhas == sender), index);
                 break;
             case NotifyCollectionChangedAction.Reset:
                 ClearSpecificLayerPolylineMutablePolyline(index);
@@ -446,13 +499,13 @@ public partial class MapaShapeMaquinaUI : MapaShapeUI
     }
     private NotifyCollectionChangedEventHandler InformacaoShapePoligonoMutable_CollectionChanged(int index)
     {
-        return (sender, args) =>
+        return Handler<NotifyCollectionChangedEventHandler>(nameof(InformacaoShapePoligonoMutable_CollectionChanged), index, () => (sender, args) =>
         {
             if (sender != null)
             {
                 InformacaoShapePoligonoMutableCollectionChanged(sender, args, index);
             }
-        };
+        });
     }
     /// <summary>
     /// Editable polygon counterpart of the editable point handler. It follows the same rules for
@@ -480,7 +533,7 @@ public partial class MapaShapeMaquinaUI : MapaShapeUI
                 MapaComponent.AddToLayerPolygonosMutable(index, poligonos);
                 break;
             case NotifyCollectionChangedAction.Remove:
-                ClearSpecificLayerPolygonMutablePolygon(index);
+                CriarInformacaoPoligonoMutable(ColecaoDeInformacaoShapePoligonoMutable.First(x => x.Poligonos == sender), index);
                 break;
             case NotifyCollectionChangedAction.Reset:
                 ClearSpecificLayerPolygonMutablePolygon(index);
@@ -506,13 +559,13 @@ public partial class MapaShapeMaquinaUI : MapaShapeUI
     /// </summary>
     private PropertyChangedEventHandler InformacaoShapePonto_PropertyChanged(int index)
     {
-        return (sender, args) =>
+        return Handler<PropertyChangedEventHandler>(nameof(InformacaoShapePonto_PropertyChanged), index, () => (sender, args) =>
         {
             if (sender != null)
             {
                 InformacaoShapePontoPropertyChanged(sender, args, index);
             }
-        };
+        });
     }
     /// <summary>
     /// Only visibility, legend and column are passed on to the map. Any other property name is
@@ -539,13 +592,13 @@ public partial class MapaShapeMaquinaUI : MapaShapeUI
     }
     private PropertyChangedEventHandler InformacaoShapeLinha_PropertyChanged(int index)
     {
-        return (sender, args) =>
+        return Handler<PropertyChangedEventHandler>(nameof(InformacaoShapeLinha_PropertyChanged), index, () => (sender, args) =>
         {
             if (sender != null)
             {
                 InformacaoShapeLinhaPropertyChanged(sender, args, index);
             }
-        };
+        });
     }
     private void InformacaoShapeLinhaPropertyChanged(object? sender, PropertyChangedEventArgs e, int index)
     {
@@ -567,13 +620,13 @@ public partial class MapaShapeMaquinaUI : MapaShapeUI
     }
     private PropertyChangedEventHandler InformacaoShapePoligono_PropertyChanged(int index)
     {
-        return (sender, args) =>
+        return Handler<PropertyChangedEventHandler>(nameof(InformacaoShapePoligono_PropertyChanged), index, () => (sender, args) =>
         {
             if (sender != null)
             {
                 InformacaoShapePoligonoPropertyChanged(sender, args, index);
             }
-        };
+        });
     }
     private void InformacaoShapePoligonoPropertyChanged(object? sender, PropertyChangedEventArgs e, int index)
     {
@@ -595,13 +648,13 @@ public partial class MapaShapeMaquinaUI : MapaShapeUI
 
     private PropertyChangedEventHandler InformacaoShapePontoMutable_PropertyChanged(int index)
     {
-        return (sender, args) =>
+        return Handler<PropertyChangedEventHandler>(nameof(InformacaoShapePontoMutable_PropertyChanged), index, () => (sender, args) =>
         {
             if (sender != null)
             {
                 InformacaoShapePontoMutablePropertyChanged(sender, args, index);
             }
-        };
+        });
     }
     /// <summary>
     /// The editable point layers go through their own show/hide and map setters, separate from the
@@ -628,13 +681,13 @@ public partial class MapaShapeMaquinaUI : MapaShapeUI
 
     private PropertyChangedEventHandler InformacaoShapeLinhaMutable_PropertyChanged(int index)
     {
-        return (sender, args) =>
+        return Handler<PropertyChangedEventHandler>(nameof(InformacaoShapeLinhaMutable_PropertyChanged), index, () => (sender, args) =>
         {
             if (sender != null)
             {
                 InformacaoShapeLinhaMutablePropertyChanged(sender, args, index);
             }
-        };
+        });
     }
     private void InformacaoShapeLinhaMutablePropertyChanged(object? sender, PropertyChangedEventArgs e, int index)
     {
@@ -657,13 +710,13 @@ public partial class MapaShapeMaquinaUI : MapaShapeUI
 
     private PropertyChangedEventHandler InformacaoShapePoligonoMutable_PropertyChanged(int index)
     {
-        return (sender, args) =>
+        return Handler<PropertyChangedEventHandler>(nameof(InformacaoShapePoligonoMutable_PropertyChanged), index, () => (sender, args) =>
         {
             if (sender != null)
             {
                 InformacaoShapePoligonoMutable_PropertyChanged(sender, args, index);
             }
-        };
+        });
     }
     /// <summary>
     /// This overload shares its name with the handler factory above. The two are told apart only by

@@ -179,6 +179,17 @@ public partial class MapaShapeMaquinaUI : MapaShapeUI
                 }
                 break;
             case NotifyCollectionChangedAction.Remove:
+                // The removed bandeiras are detached, and only the flags of those left are drawn.
+                foreach (ColecaoApontamentoAlarmeResumido bandeira in e.OldItems!)
+                {
+                    bandeira.Alarmes.CollectionChanged -= BandeirasAlarmes_CollectionChanged;
+                    bandeira.PropertyChanged -= Bandeiras_PropertyChanged;
+                }
+                ClearAllImages();
+                foreach (ApontamentoAlarmeResumido alarme in Bandeiras.SelectMany(x => x.Alarmes))
+                {
+                    AddBandeira(alarme);
+                }
                 break;
             case NotifyCollectionChangedAction.Reset:
                 // A Reset carries no OldItems, so every image is dropped rather than removed one

@@ -624,6 +624,8 @@ namespace Solribex.Presentation.View.Components.Avalonia.Maquina
                     // are therefore rebuilt from scratch, and each remaining implement is
                     // re-subscribed with -= before += so it keeps a single section handler.
                     ClearAllImplements();
+                    foreach (Controlador item in e.OldItems!)
+                        ((INotifyCollectionChanged)item.Secoes).CollectionChanged -= OnSecoesControlador_CollectionChanged(item.Identidade);
 
                     // With no collection to rebuild from, the map is left with no implements.
                     if (Implements is null)
@@ -649,18 +651,17 @@ namespace Solribex.Presentation.View.Components.Avalonia.Maquina
 
         /// <summary>
         /// Builds a handler bound to one implement's identity, so a section change can be routed to
-        /// that implement's map index. Each call returns a new delegate instance, so a "-=" with a
-        /// freshly built handler only removes an earlier one if delegate equality matches it; the
-        /// shown code relies on that pairing to avoid double subscription.
+        /// that implement's map index. The same identity gives the same handler, so "-=" before
+        /// "+=" keeps a single subscription.
         /// </summary>
         private NotifyCollectionChangedEventHandler OnSecoesControlador_CollectionChanged(IdentidadeDispositivoControlando identidadeControlador)
         {
-            return (sender, args) =>
+            return Handler<NotifyCollectionChangedEventHandler>(nameof(OnSecoesControlador_CollectionChanged), identidadeControlador, () => (sender, args) =>
             {
                 if (sender is null)
                     return;
                 OnSecoesControladorCollectionChanged(sender, args, identidadeControlador);
-            };
+            });
         }
 
         /// <summary>

@@ -101,8 +101,30 @@ public class Mapa3DComponentTests : IDisposable
     }
 
     [AvaloniaFact]
+    public void The_front_axle_steers_to_the_side_the_vehicle_turns()
+    {
+        Iniciar();
+        var vehicle = Veiculo();
+        map.SelectedVehicle = vehicle;
+        float Eixo(double east)
+        {
+            foreach (var north in new[] { 0, 0.0001, 0.0002 }) vehicle.Status = Status(0.5f, At(north, 0), 0);
+            vehicle.Status = Status(0.5f, At(0.0003, east), 0);
+            Frame(window);
+            return Rotacao(Filho(Entidade("sprayer"), "Eixo")).Y;
+        }
+
+        // Heading north, a turn to the west is a left turn: a positive yaw.
+        Assert.True(Eixo(-0.00005) > 0.01f);
+        Assert.True(Eixo(0.00005) < -0.01f);
+    }
+
+    [AvaloniaFact]
     public void Marks_A_and_B_show_where_they_are_set_and_hide_on_null()
     {
+        var semCena = new Mapa3DComponent { PontoA = At(0, 0) };
+        semCena.PontoA = null;
+        semCena.ChangeCursor();
         Iniciar();
         Assert.False(Visivel("markA"));
         map.PontoA = At(0, 0);
@@ -202,6 +224,31 @@ public class Mapa3DComponentTests : IDisposable
         linhas.Visivel = true;
         Frame(window);
         Assert.Equal(2 + 2, Renderer2D.TrianglesInLastFrame);
+
+        // A line or polygon added to, or removed from, a shape keeps the shape's others.
+        linhas.Linhas.Add(new ShapeLinha { Linha = new GeoPolyLine2D(At(0, 0), At(0, 0.0001)), Coluna1 = 60 });
+        Assert.Equal(2, lines[0].Count);
+        linhas.Linhas.RemoveAt(0);
+        Assert.Single(lines);
+        Assert.Single(lines[0]);
+        poligonos.Poligonos.Add(new ShapePoligono { Poligono = Quadrado(0.0004), Coluna1 = 60 });
+        Assert.Equal(2, polygons[0].Count);
+        poligonos.Poligonos.RemoveAt(0);
+        Assert.Single(polygons);
+        Assert.Single(polygons[0]);
+
+        // After an earlier shape is removed, a later shape's edits reach its new index.
+        var segunda = new InformacaoShapeLinha(Legenda(2));
+        segunda.Linhas.Add(new ShapeLinha { Linha = new GeoPolyLine2D(At(0, 0), At(0.0001, 0)), Coluna1 = 60 });
+        map.ColecaoDeInformacaoShapeLinhaMutable.Add(segunda);
+        map.ColecaoDeInformacaoShapeLinhaMutable.RemoveAt(0);
+        segunda.Legenda = new LegendWithPaint([], new Paint(2, Red));
+        Assert.True(Vector4.Distance(new Vector4(220, 30, 30, 255) / 255, lines[0][0].Color) < 0.01f);
+
+        // Once the collection is replaced, the old shapes no longer change the map.
+        map.ColecaoDeInformacaoShapeLinhaMutable = [linhas];
+        segunda.Visivel = false;
+        Assert.Single(lines[0]);
     }
 
     [AvaloniaFact]
@@ -215,6 +262,10 @@ public class Mapa3DComponentTests : IDisposable
             return colecao;
         }
         var (first, second) = (Colecao(0), Colecao(0.0002));
+        _ = new Mapa3DComponent();
+        map.ColecaoDeColecaoTelemetriaContinuaResumida = [first, second];
+        Frame(window);
+        Assert.Equal(4, Renderer2D.TrianglesInLastFrame);
         map.ColecaoDeColecaoTelemetriaContinuaResumida = [first, second];
         Frame(window);
         Assert.Equal(4, Renderer2D.TrianglesInLastFrame);
@@ -243,6 +294,9 @@ public class Mapa3DComponentTests : IDisposable
         map.Secoes = new(quatro);
         quatro[0] = new ControladorSecao(true);
         Assert.False(nozzles[0].Get<EmitterComponent>().Running);
+        map.Secoes = new(new ObservableCollection<ControladorSecao>(Enumerable.Range(0, 6).Select(_ => new ControladorSecao(false))));
+        secoes[2] = new ControladorSecao(true);
+        Assert.False(nozzles[6].Get<EmitterComponent>().Running);
         Assert.All(new[] { 1, 2, 3, 6, 9, 18 }, n => Assert.True(map.ValidateNumberOfSections(n)));
         Assert.False(map.ValidateNumberOfSections(4));
     }

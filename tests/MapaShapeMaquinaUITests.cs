@@ -58,6 +58,13 @@ public class MapaShapeMaquinaUITests
         Assert.Equal(0, map.MapaComponentMaquina.VehiclesIndexDictionary[second.Identidade]);
         map.Veiculos.Add(first);
         Assert.Equal(1, map.MapaComponentMaquina.VehiclesIndexDictionary[first.Identidade]);
+
+        // A new collection replaces the vehicles and a selection that is not in it.
+        var third = Veiculo();
+        map.Veiculos = [third];
+        Assert.Single(map.MapaComponent.Vehicles);
+        Assert.Same(third, map.SelectedVehicle);
+        Assert.Equal(0, map.MapaComponent.SelectedVehicle);
     }
 
     [AvaloniaFact]
@@ -267,6 +274,12 @@ public class MapaShapeMaquinaUITests
         Assert.Equal([Red, Blue], Cores(reportLayers.LayerPontosArray[0]));
         Assert.Equal([Blue, Red], Cores(reportLayers.LayerPolylineArray[0]));
         Assert.Equal([Red, Blue], Cores(reportLayers.LayerPolygonResumido[0]));
+
+        var outra = new ColecaoTelemetriaContinuaResumida(Legenda(), Dose);
+        outra.Telemetrias.Add(new TelemetriaContinuaResumidaGeometria(Quadrado(0.002, 0), Leituras(60)));
+        report.ColecaoDeColecaoTelemetriaContinuaResumidaRelatorio = [outra];
+        Assert.Empty(reportLayers.LayerPolygonResumido[0].Primitivas);
+        Assert.Equal([Blue], Cores(reportLayers.LayerPolygonResumido[1]));
     }
 
     [AvaloniaFact]
@@ -283,6 +296,17 @@ public class MapaShapeMaquinaUITests
         Assert.Equal(2, bandeiras.Posicoes.Count);
         map.HideShowBandera(false);
         Assert.False(bandeiras.Visible);
+
+        var outra = new ColecaoApontamentoAlarmeResumido(Legenda());
+        outra.Alarmes.Add(new ApontamentoAlarmeResumido(new(FabricaIdentidadeAlarmeVeiculo.Bandeira), At(0.003, 0)));
+        map.Bandeiras.Add(outra);
+        Assert.Equal(3, bandeiras.Posicoes.Count);
+        map.Bandeiras.Remove(colecao);
+        Assert.Single(bandeiras.Posicoes);
+        colecao.Alarmes.Add(new ApontamentoAlarmeResumido(new(FabricaIdentidadeAlarmeVeiculo.Bandeira), At(0.004, 0)));
+        Assert.Single(bandeiras.Posicoes);
+        map.Bandeiras = [colecao];
+        Assert.Equal(3, bandeiras.Posicoes.Count);
     }
 
     [AvaloniaFact]
@@ -313,6 +337,17 @@ public class MapaShapeMaquinaUITests
         Assert.Single(layers.LayerPolygono[0].Primitivas);
         map.ColecaoDeInformacaoShapePonto.Clear();
         Assert.Empty(layers.LayerPontos);
+
+        // A replacing layer info is followed, and the one it replaced no longer is.
+        var novo = new InformacaoShapePoligono(Legenda());
+        novo.Poligonos.Add(new ShapePoligono { Poligono = Quadrado(0.002, 0), Coluna1 = 10 });
+        map.ColecaoDeInformacaoShapePoligono![0] = novo;
+        poligono.Visivel = false;
+        Assert.True(layers.LayerPolygono[0].Visible);
+        novo.Legenda = new LegendWithPaint([], new Paint(4, Blue));
+        Assert.Equal([Blue], Cores(layers.LayerPolygono[0]));
+        map.ColecaoDeInformacaoShapePoligono.RemoveAt(0);
+        Assert.Empty(layers.LayerPolygono[0].Primitivas);
     }
 
     [AvaloniaFact]
@@ -334,7 +369,8 @@ public class MapaShapeMaquinaUITests
         poligonos.Visivel = false;
         Assert.False(HasColour(Frame(window), Blue));
         poligonos.Poligonos.RemoveAt(0);
-        Assert.Empty(layer.Primitivas);
+        Assert.Equal([Red], Cores(map.MapaComponent.LayerPolygonMutable[0]));
+        Assert.False(map.MapaComponent.LayerPolygonMutable[0].Visible);
         map.ColecaoDeInformacaoShapePoligonoMutable!.RemoveAt(0);
         Assert.Empty(map.MapaComponent.LayerPolygonMutable[0].Primitivas);
     }
