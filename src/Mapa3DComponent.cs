@@ -203,6 +203,9 @@ public partial class Mapa3DComponent : SolribexEngine.Renderer.GPUAcceleratedCom
                 ((INotifyCollectionChanged)x.Alarmes).CollectionChanged += map3d.BandeirasAlarmes_CollectionChanged;
             }
         }
+
+        // The flag is placed from the new collection's flag alarms, and hidden when there are none.
+        map3d.PlaceFlag();
     }
 
     private static void PerspectiveModePropertyChanged(Mapa3DComponent map3d, global::Avalonia.AvaloniaPropertyChangedEventArgs e)
@@ -775,6 +778,13 @@ public partial class Mapa3DComponent : SolribexEngine.Renderer.GPUAcceleratedCom
                 }
                 break;
             case NotifyCollectionChangedAction.Remove:
+                // The removed groups are detached, and the flag is placed from those left.
+                foreach (ColecaoApontamentoAlarmeResumido x in e.OldItems!)
+                {
+                    ((INotifyCollectionChanged)x.Alarmes).CollectionChanged -= BandeirasAlarmes_CollectionChanged;
+                    x.PropertyChanged -= Bandeiras_PropertyChanged;
+                }
+                PlaceFlag();
                 break;
             case NotifyCollectionChangedAction.Replace:
                 break;
@@ -783,6 +793,19 @@ public partial class Mapa3DComponent : SolribexEngine.Renderer.GPUAcceleratedCom
             case NotifyCollectionChangedAction.Reset:
                 ClearFlag();
                 break;
+        }
+    }
+
+    /// <summary>
+    /// Hides the flag, then places it at each flag alarm of Bandeiras in turn, so the last one
+    /// wins.
+    /// </summary>
+    void PlaceFlag()
+    {
+        ClearFlag();
+        foreach (var y in Bandeiras?.SelectMany(x => x.Alarmes) ?? [])
+        {
+            if (y.Identidade.IdentidadeAlarme == FabricaIdentidadeAlarmeVeiculo.Bandeira) SetFlagPosition(y.Geometria);
         }
     }
 

@@ -151,6 +151,13 @@ public class Mapa3DComponentTests : IDisposable
         Proximo(new Vector3(-11.07f * 0.3f, 0, 0), Posicao(Entidade("flag")));
         colecao.Visivel = false;
         Assert.False(Visivel("flag"));
+
+        map.Bandeiras = [colecao];
+        Assert.True(Visivel("flag"));
+        map.Bandeiras.Remove(colecao);
+        Assert.False(Visivel("flag"));
+        colecao.Alarmes.Add(new ApontamentoAlarmeResumido(new(FabricaIdentidadeAlarmeVeiculo.Bandeira), At(0, 0)));
+        Assert.False(Visivel("flag"));
     }
 
     [AvaloniaFact]
