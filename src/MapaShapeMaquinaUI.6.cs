@@ -424,7 +424,8 @@ public partial class MapaShapeMaquinaUI : MapaShapeUI
             case NotifyCollectionChangedAction.Remove:
                 // A Remove rebuilds this one layer from the points left in the list; a Reset
                 // clears every point of it.
-                CriarInformacaoPontoMutable(ColecaoDeInformacaoShapePontoMutable.First(x => x.Pontos == sender), index);
+                if (ColecaoDeInformacaoShapePontoMutable.FirstOrDefault(x => x.Pontos == sender) is { } informacaoShapePonto)
+                    CriarInformacaoPontoMutable(informacaoShapePonto, index);
                 break;
             case NotifyCollectionChangedAction.Reset:
                 ClearSpecificLayerPontosMutablePontos(index);
@@ -481,7 +482,8 @@ public partial class MapaShapeMaquinaUI : MapaShapeUI
                 MapaComponent.AddToLayerPolylineMutable(index, linhas);
                 break;
             case NotifyCollectionChangedAction.Remove:
-                CriarInformacaoLinhaMutable(ColecaoDeInformacaoShapeLinhaMutable.First(x => x.Linhas == sender), index);
+                if (ColecaoDeInformacaoShapeLinhaMutable.FirstOrDefault(x => x.Linhas == sender) is { } informacaoShapeLinha)
+                    CriarInformacaoLinhaMutable(informacaoShapeLinha, index);
                 break;
             case NotifyCollectionChangedAction.Reset:
                 ClearSpecificLayerPolylineMutablePolyline(index);
@@ -533,7 +535,8 @@ public partial class MapaShapeMaquinaUI : MapaShapeUI
                 MapaComponent.AddToLayerPolygonosMutable(index, poligonos);
                 break;
             case NotifyCollectionChangedAction.Remove:
-                CriarInformacaoPoligonoMutable(ColecaoDeInformacaoShapePoligonoMutable.First(x => x.Poligonos == sender), index);
+                if (ColecaoDeInformacaoShapePoligonoMutable.FirstOrDefault(x => x.Poligonos == sender) is { } informacaoShapePoligono)
+                    CriarInformacaoPoligonoMutable(informacaoShapePoligono, index);
                 break;
             case NotifyCollectionChangedAction.Reset:
                 ClearSpecificLayerPolygonMutablePolygon(index);
