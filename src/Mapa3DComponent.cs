@@ -86,7 +86,7 @@ public partial class Mapa3DComponent : SolribexEngine.Renderer.GPUAcceleratedCom
     List<SolribexEngine.Geometry.Polygon3D> polygonsImutables = new();
     CircularArray circularArray = new CircularArray();
 
-    float dataSacale = 0.3f;
+    float dataScale = 0.3f;
 
     float velocidadeMinima = 1f;
 
@@ -136,7 +136,7 @@ public partial class Mapa3DComponent : SolribexEngine.Renderer.GPUAcceleratedCom
 
     #endregion
 
-    #region Theme Changes
+    #region Property Changes
 
     private static void SelectedVehiclePropertyChanged(Mapa3DComponent map3d, global::Avalonia.AvaloniaPropertyChangedEventArgs e)
     {
@@ -748,7 +748,7 @@ public partial class Mapa3DComponent : SolribexEngine.Renderer.GPUAcceleratedCom
                     SetVehiclePosition(SelectedVehicle.Status.StatusSensorPosicao.Posicao);
                 }
                 // The speed is converted to m/s and doubled. SetVelocity then also multiplies it
-                // by dataSacale.
+                // by dataScale.
                 SetVelocity(Solribex.Mathematics.Model.Dimensions.Speed.Conversion.ToMetrePerSecond(SelectedVehicle.Status.StatusSensorPosicao.Velocidade).Value * 2f);
                 break;
         }
@@ -1230,8 +1230,8 @@ public partial class Mapa3DComponent : SolribexEngine.Renderer.GPUAcceleratedCom
     {
         if (!componentInitialized) return;
 
-        (genericTractor.Get<SolribexEngine.Components.ScriptComponet>().behaviour as TractorController).SetVelocity(velocity * dataSacale);
-        (sprayer.Get<SolribexEngine.Components.ScriptComponet>().behaviour as TractorController).SetVelocity(velocity * dataSacale);
+        (genericTractor.Get<SolribexEngine.Components.ScriptComponet>().behaviour as TractorController).SetVelocity(velocity * dataScale);
+        (sprayer.Get<SolribexEngine.Components.ScriptComponet>().behaviour as TractorController).SetVelocity(velocity * dataScale);
     }
 
     /// <summary>
@@ -1318,7 +1318,7 @@ public partial class Mapa3DComponent : SolribexEngine.Renderer.GPUAcceleratedCom
             Point2DSinglePrecision point = positionUtm2D.ToMetrePoint().ToSinglePrecision();
             // Same axis mapping as the vehicle: x = -Y and z = -X of the UTM metre point, then
             // scaled. This keeps lines, polygons and markers in one frame.
-            points[i] = new Vector2(-point.Y, -point.X) * dataSacale;
+            points[i] = new Vector2(-point.Y, -point.X) * dataScale;
         }
 
         Vector4 newColor = new Vector4((float)paint.Color.Red / 255, (float)paint.Color.Green / 255, (float)paint.Color.Blue / 255, (float)paint.Color.Alpha / 255);
@@ -1351,8 +1351,8 @@ public partial class Mapa3DComponent : SolribexEngine.Renderer.GPUAcceleratedCom
             Point2DSinglePrecision point = positionUtm2D.ToMetrePoint().ToSinglePrecision();
             // Coordinates are stored interleaved as x0, y0, x1, y1 and so on, so the array holds
             // twice as many entries as there are geographic points.
-            points[2 * i] = -(double)point.Y * dataSacale;
-            points[2 * i + 1] = -(double)point.X * dataSacale;
+            points[2 * i] = -(double)point.Y * dataScale;
+            points[2 * i + 1] = -(double)point.X * dataScale;
         }
 
         // Polygon alpha is always 0.5 whatever the paint alpha, so overlapping areas stay visible
@@ -1485,10 +1485,10 @@ public partial class Mapa3DComponent : SolribexEngine.Renderer.GPUAcceleratedCom
         // Desenha o grid em 3D
         // Ativa o shader do grid
         gridShader.Bind();
-        ref var camera3 = ref camera.Get<SolribexEngine.Renderer.Camera>();
+        ref var cameraComponent = ref camera.Get<SolribexEngine.Renderer.Camera>();
         ref var cameraTransform = ref camera.Get<SolribexEngine.Components.TransformComponent>();
         // Passa as matrizes e dados necessários
-        gridShader.SetMatrix4f("projectionView", camera3.GetProjectionViewMatrix(cameraTransform.worldTransform));
+        gridShader.SetMatrix4f("projectionView", cameraComponent.GetProjectionViewMatrix(cameraTransform.worldTransform));
         gridShader.SetVector4f("cameraPos", new Vector4(cameraTransform.worldTransform.Position, 1));
         // Two triangles form the full-screen quad the grid shader draws on.
         SolribexEngine.Renderer.RendererCommand.DispatchTriangles(2);
@@ -1553,8 +1553,8 @@ public partial class Mapa3DComponent : SolribexEngine.Renderer.GPUAcceleratedCom
         var newHeight = height;
         // The camera is replaced on resize to keep the aspect ratio. Its far plane of 1000000
         // differs from the 1000 set in OnInit.
-        SolribexEngine.Renderer.Camera camera2 = new SolribexEngine.Renderer.PerspectiveCamera(SolribexEngine.Renderer.Camera.DegreesToRadians(45), MathF.Round(newWidth * SolribexEngine.ScreenMetrics.PixelDensity) / MathF.Round(newHeight * SolribexEngine.ScreenMetrics.PixelDensity), 0.1f, 1000000);
-        camera.Set(ref camera2);
+        SolribexEngine.Renderer.Camera resizedCamera = new SolribexEngine.Renderer.PerspectiveCamera(SolribexEngine.Renderer.Camera.DegreesToRadians(45), MathF.Round(newWidth * SolribexEngine.ScreenMetrics.PixelDensity) / MathF.Round(newHeight * SolribexEngine.ScreenMetrics.PixelDensity), 0.1f, 1000000);
+        camera.Set(ref resizedCamera);
     }
 
     /// <summary>
@@ -1573,15 +1573,15 @@ public partial class Mapa3DComponent : SolribexEngine.Renderer.GPUAcceleratedCom
         // Calcula a posição do veículo no plano x-z
         ref var transform = ref arrow.Get<SolribexEngine.Components.TransformComponent>();
         // World position is (-north, 0, -east) in UTM metres relative to the first reference
-        // point, times dataSacale. For example, 10 m east and 20 m north of the reference gives
+        // point, times dataScale. For example, 10 m east and 20 m north of the reference gives
         // (-6, 0, -3) with a scale of 0.3.
-        transform.localTransform.Position = new Vector3(-point.Y, 0, -point.X) * dataSacale;
+        transform.localTransform.Position = new Vector3(-point.Y, 0, -point.X) * dataScale;
         // Seta a posição do trator
         transform = ref genericTractor.Get<SolribexEngine.Components.TransformComponent>();
-        transform.localTransform.Position = new Vector3(-point.Y, 0, -point.X) * dataSacale;
+        transform.localTransform.Position = new Vector3(-point.Y, 0, -point.X) * dataScale;
         // Seta a posição do pulverizador
         transform = ref sprayer.Get<SolribexEngine.Components.TransformComponent>();
-        transform.localTransform.Position = new Vector3(-point.Y, 0, -point.X) * dataSacale;
+        transform.localTransform.Position = new Vector3(-point.Y, 0, -point.X) * dataScale;
 
         // Positions are stored unscaled. The heading estimate only uses direction, so the scale
         // factor would not change the angle.
@@ -1591,12 +1591,12 @@ public partial class Mapa3DComponent : SolribexEngine.Renderer.GPUAcceleratedCom
         // models keep their current rotation.
         if (circularArray.Enable())
         {
-            var obj = circularArray.Get();
+            var positions = circularArray.Get();
             
             // The two displacement vectors come from successive buffered positions. The angle
             // between them is the turn applied about the Y axis.
-            var ab = obj[1] - obj[0];      
-            var bc = obj[3] - obj[2];
+            var ab = positions[1] - positions[0];      
+            var bc = positions[3] - positions[2];
 
             // The result is negated to match the mirrored axis mapping used for world positions.
             float angle = -AngleBetweenVectors(ab, bc);
@@ -1641,7 +1641,7 @@ public partial class Mapa3DComponent : SolribexEngine.Renderer.GPUAcceleratedCom
 
         // Seta a posição da marca
         ref var transform = ref markA.Get<SolribexEngine.Components.TransformComponent>();
-        transform.localTransform.Position = new Vector3(-point.Y, 0, -point.X) * dataSacale;
+        transform.localTransform.Position = new Vector3(-point.Y, 0, -point.X) * dataScale;
         // Markers copy the arrow's current rotation so they face the same way the vehicle faced
         // when they were placed.
         transform.localTransform.Rotation = arrow.Get<SolribexEngine.Components.TransformComponent>().localTransform.Rotation;
@@ -1664,7 +1664,7 @@ public partial class Mapa3DComponent : SolribexEngine.Renderer.GPUAcceleratedCom
 
         // Seta a posição da marca
         ref var transform = ref markB.Get<SolribexEngine.Components.TransformComponent>();
-        transform.localTransform.Position = new Vector3(-point.Y, 0, -point.X) * dataSacale;
+        transform.localTransform.Position = new Vector3(-point.Y, 0, -point.X) * dataScale;
         transform.localTransform.Rotation = arrow.Get<SolribexEngine.Components.TransformComponent>().localTransform.Rotation;
 
         scene.SetVisible(markB, true);
@@ -1685,7 +1685,7 @@ public partial class Mapa3DComponent : SolribexEngine.Renderer.GPUAcceleratedCom
 
         // Seta a posição da marca
         ref var transform = ref flag.Get<SolribexEngine.Components.TransformComponent>();
-        transform.localTransform.Position = new Vector3(-point.Y, 0, -point.X) * dataSacale;
+        transform.localTransform.Position = new Vector3(-point.Y, 0, -point.X) * dataScale;
         transform.localTransform.Rotation = arrow.Get<SolribexEngine.Components.TransformComponent>().localTransform.Rotation;
 
         scene.SetVisible(flag, true);

@@ -710,10 +710,10 @@ namespace Solribex.Presentation.View.Components.Avalonia.Maquina
                         for (int i = 0; i < filteredSections.Length; i++)
                         {
                             var sectionIndex = filteredSections[i];
-                            ControladorSecao? obj = (ControladorSecao?)e.NewItems[i];
+                            ControladorSecao? secao = (ControladorSecao?)e.NewItems[i];
 
                             // A null section item is drawn as off.
-                            MapaComponentMaquina.SetStatusFromSectionFromSelectedVehicle(MapaComponentMaquina.ImplementIndexDictionary[identidadeControlador], sectionIndex, obj is not null && obj.Status);
+                            MapaComponentMaquina.SetStatusFromSectionFromSelectedVehicle(MapaComponentMaquina.ImplementIndexDictionary[identidadeControlador], sectionIndex, secao is not null && secao.Status);
                         }
                         break;
                     case NotifyCollectionChangedAction.Move:
@@ -727,9 +727,9 @@ namespace Solribex.Presentation.View.Components.Avalonia.Maquina
                         for (int i = 0; i < e.NewItems.Count; i++)
                         {
                             var sectionIndex = filteredSections[i];
-                            ControladorSecao? obj = (ControladorSecao?)e.NewItems[i];
+                            ControladorSecao? secao = (ControladorSecao?)e.NewItems[i];
 
-                            MapaComponentMaquina.SetStatusFromSectionFromSelectedVehicle(MapaComponentMaquina.ImplementIndexDictionary[identidadeControlador], sectionIndex, obj is not null && obj.Status);
+                            MapaComponentMaquina.SetStatusFromSectionFromSelectedVehicle(MapaComponentMaquina.ImplementIndexDictionary[identidadeControlador], sectionIndex, secao is not null && secao.Status);
                         }
                         break;
                     case NotifyCollectionChangedAction.Reset:

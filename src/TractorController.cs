@@ -36,8 +36,8 @@ namespace Solribex.Presentation.View.Components.Avalonia.Maquina
         /// example 6 sections of 3 nozzles.
         /// </summary>
         private int[] numberOfSections = [1, 2, 3, 6, 9, 18];
-        private List<Entity> spryers = new();
-        int currenctSectionCount = 0;
+        private List<Entity> sprayers = new();
+        int currentSectionCount = 0;
 
         public override void OnCreate()
         {
@@ -48,10 +48,10 @@ namespace Solribex.Presentation.View.Components.Avalonia.Maquina
             rodasTraseiras = FindChildEntity(entity, "Rodas traseiras");
             // Sorting by tag name fixes the nozzle order that SetSection indexes into, so nozzle
             // names must sort in their physical order.
-            spryers = Scene.CurrentScene.FindEntitiesStartsWith(entity, "Point").OrderBy(f => f.Get<TagComponent>().Name).ToList();
-            for (int i = 0; i < spryers.Count; i++)
+            sprayers = Scene.CurrentScene.FindEntitiesStartsWith(entity, "Point").OrderBy(f => f.Get<TagComponent>().Name).ToList();
+            for (int i = 0; i < sprayers.Count; i++)
             {
-                Entity e = spryers[i];
+                Entity e = sprayers[i];
                 Debug.WriteLine(e.Get<TagComponent>().Name);
             }
 
@@ -111,29 +111,29 @@ namespace Solribex.Presentation.View.Components.Avalonia.Maquina
             bool contains = numberOfSections.Contains(sectionCount);
             if (contains == true)
             {
-                currenctSectionCount = sectionCount;
+                currentSectionCount = sectionCount;
                 return true;
             }
             else
             {
-                currenctSectionCount = 0;
+                currentSectionCount = 0;
                 return false;
             }
         }
 
         public void SetSection(int number, bool enable)
         {
-            if (currenctSectionCount == 0 || spryers.Count == 0)
+            if (currentSectionCount == 0 || sprayers.Count == 0)
                 return;
 
             // Section number is zero-based: with 3 sections of 6 nozzles, section 1 covers nozzles
             // 6 to 11. The range is not checked against the nozzle count or the section count.
-            int sectionAmount = 18 / currenctSectionCount;
+            int sectionAmount = 18 / currentSectionCount;
             int start = (number * sectionAmount);
             int end = start + sectionAmount;
             for (int i = start; i < end; i++)
             {
-                Entity e = spryers[i];
+                Entity e = sprayers[i];
                 ref EmitterComponent emitter = ref e.Get<EmitterComponent>();
                 emitter.Running = enable;
             }
