@@ -9,7 +9,7 @@ internal sealed class CircularArray
     private Queue<Vector2> array = new Queue<Vector2>();
     private int maxSize = 4;
 
-    public bool Enable() => array.Count == 4;
+    public bool Enable() => array.Count == maxSize;
     public void Add(Vector2 value)
     {
         // Checking before enqueueing keeps the count at most four, so the oldest point is dropped

@@ -1324,9 +1324,9 @@ public partial class Mapa3DComponent : SolribexEngine.Renderer.GPUAcceleratedCom
         Vector4 newColor = new Vector4((float)paint.Color.Red / 255, (float)paint.Color.Green / 255, (float)paint.Color.Blue / 255, (float)paint.Color.Alpha / 255);
         float thickness = paint.Size;
 
-        // The paint size is scaled by the same 0.3 factor as the geometry, so line width follows
-        // the map scale.
-        return new SolribexEngine.Geometry.Polyline3D(points, newColor, thickness * 0.3f);
+        // The paint size is scaled by the same factor as the geometry, so line width follows the
+        // map scale.
+        return new SolribexEngine.Geometry.Polyline3D(points, newColor, thickness * dataScale);
     }
 
     /// <summary>
@@ -1496,9 +1496,7 @@ public partial class Mapa3DComponent : SolribexEngine.Renderer.GPUAcceleratedCom
         gridShader.Unbind();
 
         // Inicializa o renderer 2D passando a câmera e a matriz de transformação de origem global
-        ref var camera2 = ref camera.Get<SolribexEngine.Renderer.Camera>();
-        ref var cameraTransform2 = ref camera.Get<SolribexEngine.Components.TransformComponent>();
-        SolribexEngine.Renderer.Renderer2D.Begin(camera2, cameraTransform2.worldTransform);
+        SolribexEngine.Renderer.Renderer2D.Begin(cameraComponent, cameraTransform.worldTransform);
 
         // desenhar poligonos
         for (int i = 0; i < polygons.Count; i++)
@@ -1549,11 +1547,9 @@ public partial class Mapa3DComponent : SolribexEngine.Renderer.GPUAcceleratedCom
     /// </summary>
     protected override void OnResize(float width, float height)
     {
-        var newWidth = width;
-        var newHeight = height;
         // The camera is replaced on resize to keep the aspect ratio. Its far plane of 1000000
         // differs from the 1000 set in OnInit.
-        SolribexEngine.Renderer.Camera resizedCamera = new SolribexEngine.Renderer.PerspectiveCamera(SolribexEngine.Renderer.Camera.DegreesToRadians(45), MathF.Round(newWidth * SolribexEngine.ScreenMetrics.PixelDensity) / MathF.Round(newHeight * SolribexEngine.ScreenMetrics.PixelDensity), 0.1f, 1000000);
+        SolribexEngine.Renderer.Camera resizedCamera = new SolribexEngine.Renderer.PerspectiveCamera(SolribexEngine.Renderer.Camera.DegreesToRadians(45), MathF.Round(width * SolribexEngine.ScreenMetrics.PixelDensity) / MathF.Round(height * SolribexEngine.ScreenMetrics.PixelDensity), 0.1f, 1000000);
         camera.Set(ref resizedCamera);
     }
 

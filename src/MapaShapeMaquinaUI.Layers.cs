@@ -81,9 +81,7 @@ public partial class MapaShapeMaquinaUI : MapaShapeUI
             return;
         }
 
-        var place = apontamentoAlarmeResumido.Geometria;
-
-        base.AddBandeira(place);
+        base.AddBandeira(apontamentoAlarmeResumido.Geometria);
     }
 
     private void CriarTelemetriaPontualResumida(ColecaoTelemetriaPontualResumida telemetriasPontualResumida)

@@ -41,8 +41,6 @@ namespace Solribex.Presentation.View.Components.Avalonia.Maquina
 
         public override void OnCreate()
         {
-            TagComponent tag = Get<TagComponent>();
-
             PrintEntityTree(entity);
             rodasFrontais = FindChildEntity(entity, "Rodas frontais");
             rodasTraseiras = FindChildEntity(entity, "Rodas traseiras");
@@ -158,7 +156,7 @@ namespace Solribex.Presentation.View.Components.Avalonia.Maquina
                 while (pe.MoveNext() == true)
                 {
                     KeyValuePair<Entity, ParentOf> pair = pe.Current;
-                    Entity? child = FindChildEntity((Entity)pair.Key, name);
+                    Entity? child = FindChildEntity(pair.Key, name);
                     if (child != null)
                         return child;
                 }
@@ -180,7 +178,7 @@ namespace Solribex.Presentation.View.Components.Avalonia.Maquina
                 while (pe.MoveNext() == true)
                 {
                     KeyValuePair<Entity, ParentOf> pair = pe.Current;
-                    PrintEntityTree((Entity)pair.Key);
+                    PrintEntityTree(pair.Key);
                 }
             }
         }
